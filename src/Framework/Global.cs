@@ -119,9 +119,10 @@ namespace Framework
         }
 
         /// <summary>
-        /// With V set, builds a 1-pixel-wide vertical fade. Alpha is multiplied cumulatively row
-        /// after row, so it falls off faster than linearly, and row 0 is always fully transparent.
-        /// Example with Size 4 and alpha 1: rows 3, 2, 1 get 0.75, 0.375, 0.094.
+        /// With V set, builds a 1-pixel-wide vertical fade, otherwise a 1-pixel-high horizontal one.
+        /// Alpha is multiplied cumulatively row (column) after row, so it falls off faster than
+        /// linearly, and row 0 is always fully transparent. Example with Size 4 and alpha 1: rows
+        /// 3, 2, 1 get 0.75, 0.375, 0.094.
         /// </summary>
         public static Texture2D GrayAlphaTexture(Boolean V, Byte Size, Color Color)
         {
@@ -146,8 +147,13 @@ namespace Framework
             }
             else
             {
-                // The horizontal case allocates the texture but sets no pixels.
                 result = new Texture2D(Size, 1);
+                for (Byte i = Size; i > 0;)
+                {
+                    i--;
+                    if (i > 0) { Color.a *= i / (float)Size; } else { Color.a = 0; }
+                    result.SetPixel(i, 0, Color);
+                }
             }
             result.Apply();
             return result;
@@ -198,7 +204,7 @@ namespace Framework
         /// Rounds the corners of a copy of Texture2D with radius R, optionally drawing a border. R
         /// must be at least 1 and at most the width and height, or the UInt16 casts below wrap.
         /// </summary>
-        public static Texture2D Fillet(Texture2D Texture2D, UInt16 R, Border Border)
+        public static Texture2D Fillet(Texture2D Texture2D, UInt16 R, Border Border = null)
         {
             Texture2D Texture2D2 = new Texture2D(Texture2D.width, Texture2D.height);
             Texture2D2.SetPixels(Texture2D.GetPixels());
@@ -295,7 +301,7 @@ namespace Framework
         /// <summary>
         /// Same rounding applied in place to the given texture, which is also returned.
         /// </summary>
-        public static Texture2D Fillet(ref Texture2D Texture2D, UInt16 R, Border Border)
+        public static Texture2D Fillet(ref Texture2D Texture2D, UInt16 R, Border Border = null)
         {
             UInt16[][] array2 = new UInt16[][]
             {

@@ -43,7 +43,7 @@ namespace SelvaZo
             // The command is appended to ProjectUrl, e.g. ProjectUrl + "get_course".
             HttpClient.DownloadData(new Uri(Conf.ProjectUrl+cmd), delegate(HttpClient Httpclient, System.Net.DownloadDataCompletedEventArgs DownloadDataCompletedEventArgs)
             {
-                API.LoadManager(Httpclient, DownloadDataCompletedEventArgs.Error, DownloadDataCompletedEventArgs.Result, Action, JSonData, FileName);
+                API.LoadManager(Httpclient, DownloadDataCompletedEventArgs.Error, DownloadDataCompletedEventArgs.Error == null ? DownloadDataCompletedEventArgs.Result : null, Action, JSonData, FileName);
             });
         }
         public static void DownloadData(string cmd, Action Action, JsonData JSonData)
@@ -60,7 +60,7 @@ namespace SelvaZo
 
             HttpClient.UploadValues(new Uri(Conf.ProjectUrl), NameValueCollection, delegate(HttpClient Httpclient, System.Net.UploadValuesCompletedEventArgs UploadValuesCompletedEventArgs)
             {
-                API.LoadManager(Httpclient, UploadValuesCompletedEventArgs.Error, UploadValuesCompletedEventArgs.Result, Action, JSonData, FileName);
+                API.LoadManager(Httpclient, UploadValuesCompletedEventArgs.Error, UploadValuesCompletedEventArgs.Error == null ? UploadValuesCompletedEventArgs.Result : null, Action, JSonData, FileName);
             });
         }
         public static void UploadValues(string cmd, NameValueCollection NameValueCollection, Action Action, JsonData JSonData)

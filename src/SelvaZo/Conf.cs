@@ -7,6 +7,7 @@ using UnityEngine;
 using Framework;
 using SelvaZo.Pages;
 using SelvaZo.Controls;
+using Global = Framework.Global;
 
 namespace SelvaZo
 {

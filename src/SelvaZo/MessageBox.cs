@@ -97,7 +97,6 @@ namespace SelvaZo
                 ButtonCanel.OnClick = ButtonOK.OnClick;
                 ButtonCanel.Rect.width = ButtonOK.Rect.width = SelectContainers[0].Rect.width / 2;
                 ButtonCanel.Rect.x = ButtonOK.Rect.x + ButtonOK.Rect.width;
-                SelectContainers[0].AddChild(ButtonCanel);
                 // Cancel starts out selected.
                 SelectContainers[0].Index = 1;
 

@@ -1,4 +1,3 @@
-using SelvaZo.Common;
 using LitJson;
 using UnityEngine;
 

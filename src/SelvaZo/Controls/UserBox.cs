@@ -283,11 +283,11 @@ namespace SelvaZo.Controls
         {
             while (true)
             {
+                Thread.Sleep(100);
                 if (!Socket.Connected)
                 {
                     break;
                 }
-                Thread.Sleep(100);
                 int a = Socket.Available;
 
                 byte[] bytes = new byte[a];

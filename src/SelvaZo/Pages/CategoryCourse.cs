@@ -6,6 +6,7 @@ using Framework;
 using FrameworkTv;
 using UnityEngine;
 using SelvaZo.Controls;
+using Global = FrameworkTv.Global;
 
 namespace SelvaZo.Pages
 {

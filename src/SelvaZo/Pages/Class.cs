@@ -118,7 +118,7 @@ namespace SelvaZo.Pages
 
         public VideosWindow(LitJson.JsonData JSonData, byte index)
         {
-            if (JSonData.Count < 1){
+            if (JSonData["video"].Count < 1){
                 Close = true;
                 new MessageBox("该课程还没有教学视频");
                 return;

@@ -20,13 +20,13 @@ namespace SelvaZo.Pages
     {
         Home Home;
         /// <summary>
-        /// The last settled focus position in the row. It is static because the scroll handler is
-        /// static and shared by every instance.
+        /// The last settled focus position in the row. It is static, like the field holding the
+        /// scroll handler, and each Home1 resets it.
         /// </summary>
         static int indexx = 0;
         /// <summary>
-        /// Action1 and ScrollAction are built only once, so their closures keep the Home, video and
-        /// request state of the first Home1 created.
+        /// Action1 is built only once. ScrollAction is rebuilt by each Home1, so it pages that
+        /// instance's video and request state.
         /// </summary>
         static Action<Control> Action1;
         static Action ScrollAction;
@@ -88,7 +88,6 @@ namespace SelvaZo.Pages
             }
 
             indexx = 0;
-            if (ScrollAction == null)
             {
                 ScrollAction = () =>
                 {

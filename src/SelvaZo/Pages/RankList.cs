@@ -258,7 +258,7 @@ namespace SelvaZo.Pages
             AddChild(Line3);
 
 
-            if (ScrollAction == null)
+            // Rebuilt for each window, so the handlers read this window's SelectedId and label.
             {
                 Control SC = this;
                 float scroll = 0;
@@ -364,6 +364,7 @@ namespace SelvaZo.Pages
                 MonthList.ScrollAction = ScrollAction;
                 MonthList.SelectedControlAction = WeekList.SelectedControlAction;
             }
+            WeekList.ScrollAction = MonthList.ScrollAction = ScrollAction;
 
             /// 加载数据
             Label Label = new Label();
@@ -375,7 +376,6 @@ namespace SelvaZo.Pages
             WeekList.Controls.Clear();
             WeekList.AddChild(Label);
 
-            if (MainAction == null)
             {
                 MainAction = (SelectsContainer, JSonData, TimeKey) =>
                 {
