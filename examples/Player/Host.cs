@@ -22,8 +22,21 @@ namespace Player
         public bool Quit;
         KeyCode Pending = KeyCode.None;
 
+        static Host Current;
+
         public Host()
         {
+            // Like Unity, an exception on a script's own thread is printed and the app goes on.
+            if (Current == null)
+            {
+                System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(E =>
+                {
+                    Current.Errors.Add(E);
+                    Console.Error.WriteLine(E);
+                    return true;
+                });
+            }
+            Current = this;
             UnityEngine.Screen.SetResolution(1920, 1080, true);
             Player = new GameObject("MediaPlayer").AddComponent<MediaPlayerCtrl>();
             Main = new GameObject("Main").AddComponent<Main>();
@@ -89,16 +102,17 @@ namespace Player
             OnGUI(new Event { type = EventType.Repaint });
         }
 
-        /// <summary>The texts drawn in the last Repaint inside the screen, top to bottom.</summary>
+        /// <summary>The visible texts drawn in the last Repaint inside the screen, top to bottom.</summary>
         public List<GUI.Item> Texts()
         {
-            return GUI.Drawn.Where(Item => !string.IsNullOrEmpty(Item.text) && Item.rect.x < UnityEngine.Screen.width && Item.rect.y < UnityEngine.Screen.height && Item.rect.xMax > 0 && Item.rect.yMax > 0)
+            return GUI.Drawn.Where(Item => !string.IsNullOrEmpty(Item.text) && Item.color.a > 0 && Item.rect.x < UnityEngine.Screen.width && Item.rect.y < UnityEngine.Screen.height && Item.rect.xMax > 0 && Item.rect.yMax > 0)
                 .OrderBy(Item => Math.Round(Item.rect.y)).ThenBy(Item => Item.rect.x).ToList();
         }
 
         public string Screen()
         {
-            return string.Join("\n", Texts().Select(Item => string.Format("  ({0,4},{1,4})  {2}", Math.Round(Item.rect.x), Math.Round(Item.rect.y), Item.text.Replace("\n", " "))));
+            return string.Join("\n", Texts().Select(Item => string.Format("  ({0,4},{1,4}) #{2:X2}{3:X2}{4:X2}  {5}", Math.Round(Item.rect.x), Math.Round(Item.rect.y),
+                (int)Math.Round(Item.color.r * 255), (int)Math.Round(Item.color.g * 255), (int)Math.Round(Item.color.b * 255), Item.text.Replace("\n", " "))));
         }
     }
 }

@@ -215,7 +215,8 @@ namespace TaijiServer
                 else if (path == "/" + PackageFile())
                 {
                     Write("package " + path);
-                    Reply(context, 200, "application/vnd.android.package-archive", Package());
+                    // About 1 MB a second, as over a real network, so the app's progress can be seen.
+                    Reply(context, 200, "application/vnd.android.package-archive", Package(), 60);
                 }
                 else
                 {
@@ -263,7 +264,7 @@ namespace TaijiServer
             }
         }
 
-        private static void Reply(HttpListenerContext context, int status, string type, byte[] body)
+        private static void Reply(HttpListenerContext context, int status, string type, byte[] body, int pauseMs = 0)
         {
             HttpListenerResponse response = context.Response;
             response.StatusCode = status;
@@ -272,6 +273,7 @@ namespace TaijiServer
             for (int i = 0; i < body.Length; i += 65536)
             {
                 response.OutputStream.Write(body, i, Math.Min(65536, body.Length - i));
+                Thread.Sleep(pauseMs);
             }
             response.OutputStream.Close();
         }

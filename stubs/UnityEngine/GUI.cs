@@ -105,6 +105,8 @@ namespace UnityEngine
             public Rect rect;
             public string text;
             public Texture image;
+            /// <summary>The text's colour (the style's text colour tinted by GUI.color).</summary>
+            public Color color;
         }
 
         /// <summary>Host side: what was drawn since the host last cleared the list.</summary>
@@ -128,11 +130,12 @@ namespace UnityEngine
 
         static Rect ToScreen(Rect rect) { return new Rect(rect.x + Offset.x, rect.y + Offset.y, rect.width, rect.height); }
 
-        static void Record(Rect rect, string text, Texture image)
+        static void Record(Rect rect, string text, Texture image, Color textColor)
         {
             Rect screen = ToScreen(rect);
             Rect visible = Intersect(screen, Clip);
-            if (visible.width > 0 && visible.height > 0) { Drawn.Add(new Item { rect = screen, text = text, image = image }); }
+            Color tint = new Color(textColor.r * color.r, textColor.g * color.g, textColor.b * color.b, textColor.a * color.a);
+            if (visible.width > 0 && visible.height > 0) { Drawn.Add(new Item { rect = screen, text = text, image = image, color = tint }); }
         }
 
         public static void BeginGroup(Rect position)
@@ -145,10 +148,10 @@ namespace UnityEngine
 
         public static void DrawTexture(Rect position, Texture image)
         {
-            if (image != null) { Record(position, null, image); }
+            if (image != null) { Record(position, null, image, Color.white); }
         }
 
-        public static void Label(Rect position, GUIContent content) { Record(position, skin.label.Plain(content.text), null); }
+        public static void Label(Rect position, GUIContent content) { Record(position, skin.label.Plain(content.text), null, skin.label.normal.textColor); }
 
         // The text field the last mouse-down landed in, by its rect on the screen.
         static Rect? Focused;
@@ -177,21 +180,21 @@ namespace UnityEngine
         public static string TextField(Rect position, string text, int maxLength)
         {
             text = Edit(position, text, maxLength);
-            Record(position, text, null);
+            Record(position, text, null, skin.textField.normal.textColor);
             return text;
         }
 
         public static string TextArea(Rect position, string text, int maxLength)
         {
             text = Edit(position, text, maxLength);
-            Record(position, text, null);
+            Record(position, text, null, skin.textArea.normal.textColor);
             return text;
         }
 
         public static string PasswordField(Rect position, string password, char maskChar, int maxLength)
         {
             password = Edit(position, password, maxLength);
-            Record(position, new string(maskChar, password.Length), null);
+            Record(position, new string(maskChar, password.Length), null, skin.textField.normal.textColor);
             return password;
         }
     }

@@ -43,7 +43,7 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) { return pixels[Wrap(y, height) * width + Wrap(x, width)]; }
         public void SetPixel(int x, int y, Color color)
         {
-            if (x >= 0 && y >= 0 && x < width && y < height) { pixels[y * width + x] = color; }
+            if (x >= 0 && y >= 0 && x < width && y < height) { pixels[y * width + x] = Clamp(color); }
         }
 
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
@@ -61,8 +61,12 @@ namespace UnityEngine
         public void SetPixels(Color[] colors)
         {
             if (colors.Length < pixels.Length) { throw new ArgumentException("Array size must be at least width*height"); }
-            Array.Copy(colors, pixels, pixels.Length);
+            for (int i = 0; i < pixels.Length; i++) { pixels[i] = Clamp(colors[i]); }
         }
+
+        /// <summary>Like an 8-bit texture, a channel holds values from 0 to 1.</summary>
+        static Color Clamp(Color c) { return new Color(Clamp01(c.r), Clamp01(c.g), Clamp01(c.b), Clamp01(c.a)); }
+        static float Clamp01(float f) { return f < 0 ? 0 : f > 1 ? 1 : f; }
 
         public Color GetPixelBilinear(float u, float v)
         {
@@ -118,7 +122,7 @@ namespace UnityEngine
             }
         }
 
-        static byte ToByte(float f) { return (byte)Math.Round((f < 0 ? 0 : f > 1 ? 1 : f) * 255); }
+        static byte ToByte(float f) { return (byte)Math.Round(Clamp01(f) * 255); }
     }
 
     public static class Resources

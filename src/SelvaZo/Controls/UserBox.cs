@@ -227,7 +227,7 @@ namespace SelvaZo.Controls
             if (JSonData["status"] == null || JSonData["status"].Equals((LitJson.JsonData)0) || JSonData["data"] == null)
             {
                 LoginCode.BackgroundImage = new Texture2D(1, 1);
-                new MessageBox("数据错误，请重新扫码登陆！");
+                GDI.MainThreadActions.Add(() => new MessageBox("数据错误，请重新扫码登陆！"));
                 Socket.Send(ApiGetCode);
                 return;
             }
@@ -237,7 +237,7 @@ namespace SelvaZo.Controls
             if (JSonData["uid"] == null || !IsPlainName(JSonData["uid"].ToString()))
             {
                 LoginCode.BackgroundImage = new Texture2D(1, 1);
-                new MessageBox("数据错误，请重新扫码登陆！");
+                GDI.MainThreadActions.Add(() => new MessageBox("数据错误，请重新扫码登陆！"));
                 Socket.Send(ApiGetCode);
                 return;
             }
@@ -291,11 +291,13 @@ namespace SelvaZo.Controls
                 int a = Socket.Available;
 
                 byte[] bytes = new byte[a];
-                Socket.Receive(bytes);
+                // An empty receive would block until data came, and a socket closed meanwhile
+                // throws on this thread, so nothing is read while nothing is waiting.
                 if (bytes.Length < 1)
                 {
                     continue;
                 }
+                Socket.Receive(bytes);
                 // Turns escaped slashes back into plain ones before parsing.
                 JSonData = LitJson.JsonData.Parse(System.Text.Encoding.UTF8.GetString(bytes).Replace("\\/", "/"));
                 if (JSonData == null || JSonData["status"] == null || JSonData["status"].Equals((LitJson.JsonData)0))

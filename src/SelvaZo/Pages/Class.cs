@@ -613,7 +613,10 @@ namespace Framework
         }
         public override void Repaint()
         {
-            base.Repaint();
+            // Only the tap test and background of the base classes: Container.Repaint would draw
+            // the children a second time, unscrolled.
+            Events.OnClick(this);
+            if (BackgroundImage != null) { GUI.DrawTexture(Rect, BackgroundImage); }
             InnerControlRect.width = 1;
             InnerControlRect.height = 1;
             GUI.BeginGroup(Rect);

@@ -191,6 +191,7 @@ namespace SelvaZo.Pages
                     }
                 };
             }
+            Menus.Controls.Clear();
             Menus.Index = 0;
             SelectContainers = new SelectsContainer[2];
             SelectContainers[0] = Menus;
@@ -375,6 +376,8 @@ namespace SelvaZo.Pages
             MonthList.AddChild(Label);
             WeekList.Controls.Clear();
             WeekList.AddChild(Label);
+            MonthList.Index = WeekList.Index = 0;
+            MonthList.Scroll.y = WeekList.Scroll.y = 0;
 
             {
                 MainAction = (SelectsContainer, JSonData, TimeKey) =>
