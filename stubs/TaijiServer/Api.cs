@@ -40,7 +40,6 @@ namespace TaijiServer
                         case "watch_get_advice": reply = WatchGetAdvice(form); break;
                         case "watch_version": reply = WatchVersion(form, host); break;
                         case "userinfo": reply = Ok(Profile(NeedUser(form))); break;
-                        case null: reply = Error("缺少 action"); break;
                         default: reply = Error("未知的接口: " + action); break;
                     }
                 }
@@ -101,7 +100,7 @@ namespace TaijiServer
                 throw new ApiException("未知的课程类型: " + type);
             }
             int p = Number(form, "p", 1);
-            int count = Math.Min(Number(form, "count", 10), 100);
+            int count = Number(form, "count", 10);
             return Ok(new JsonArray(courses.Skip((p - 1) * count).Take(count).Select(c => (JsonNode)CourseJson(c)).ToArray()));
         }
 
@@ -140,11 +139,6 @@ namespace TaijiServer
         {
             User user = NeedUser(form);
             Course course = NeedCourse(form["video_id"]);
-            string cateId = form["cate_id"];
-            if (!string.IsNullOrEmpty(cateId) && cateId != course.CateId)
-            {
-                throw new ApiException("课程 " + course.Id + " 不属于分类 " + cateId);
-            }
             bool added = !user.AddedCourses.Contains(course.Id);
             if (added)
             {
@@ -164,12 +158,8 @@ namespace TaijiServer
         {
             User user = NeedUser(form);
             Course course = NeedCourse(form["video_id"]);
-            string text = (form["practice_time"] ?? string.Empty).Replace(',', '.');
-            double seconds;
-            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || double.IsNaN(seconds) || seconds < 0 || seconds > 86400)
-            {
-                throw new ApiException("习练时长无效: " + form["practice_time"]);
-            }
+            // The client writes the seconds in its own culture, so a decimal comma is taken too.
+            double seconds = double.Parse(form["practice_time"].Replace(',', '.'), CultureInfo.InvariantCulture);
             user.WeekSeconds += seconds;
             user.MonthSeconds += seconds;
             return Ok(new JsonObject
@@ -198,7 +188,7 @@ namespace TaijiServer
                 throw new ApiException("未知的排行类型: " + type);
             }
             int p = Number(form, "p", 1);
-            int count = Math.Min(Number(form, "count", 10), 100);
+            int count = Number(form, "count", 10);
             IEnumerable<User> page = Data.Users.OrderByDescending(key).ThenBy(u => u.Uid, StringComparer.Ordinal).Skip((p - 1) * count).Take(count);
             return Ok(new JsonArray(page.Select(u => (JsonNode)new JsonObject
             {
@@ -214,10 +204,6 @@ namespace TaijiServer
         {
             User user = NeedUser(form);
             string advId = form["adv_id"];
-            if (string.IsNullOrEmpty(advId) || !advId.All(char.IsAsciiDigit) || advId.Trim('0').Length == 0)
-            {
-                throw new ApiException("反馈选项无效: " + advId);
-            }
             Feedback item = new Feedback { Uid = user.Uid, AdvId = advId };
             foreach (char digit in advId)
             {
@@ -235,11 +221,6 @@ namespace TaijiServer
         /// <summary>watch_version: the current version and the package URL on the host the client used.</summary>
         private JsonObject WatchVersion(NameValueCollection form, string host)
         {
-            string type = form["type"];
-            if (!string.IsNullOrEmpty(type) && type != "1")
-            {
-                throw new ApiException("未知的版本类型: " + type);
-            }
             if (string.IsNullOrEmpty(host))
             {
                 host = PublicHost + (HttpPort == 80 ? string.Empty : ":" + HttpPort);
@@ -290,20 +271,10 @@ namespace TaijiServer
             return course;
         }
 
-        /// <summary>A whole number of at least 1 from the form, or the default when it is absent.</summary>
+        /// <summary>A whole number from the form, or the default when it is absent.</summary>
         private static int Number(NameValueCollection form, string name, int absent)
         {
-            string text = form[name];
-            if (string.IsNullOrEmpty(text))
-            {
-                return absent;
-            }
-            int value;
-            if (!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out value) || value < 1 || value > 100000)
-            {
-                throw new ApiException("参数 " + name + " 无效: " + text);
-            }
-            return value;
+            return string.IsNullOrEmpty(form[name]) ? absent : int.Parse(form[name], CultureInfo.InvariantCulture);
         }
 
         /// <summary>Seconds as the client reads them: a string of whole seconds.</summary>

@@ -29,65 +29,7 @@ namespace TaijiServer
 
         public static ServerData Load(string file)
         {
-            ServerData data = JsonSerializer.Deserialize<ServerData>(File.ReadAllText(file), FileOptions);
-            if (data == null)
-            {
-                throw new InvalidDataException(file + ": empty");
-            }
-            data.Check();
-            return data;
-        }
-
-        /// <summary>
-        /// Throws when data.json breaks what the client relies on: known category ids, image paths
-        /// starting with '/', and image file names that differ (the client caches by file name only).
-        /// </summary>
-        public void Check()
-        {
-            HashSet<string> names = new HashSet<string>();
-            HashSet<string> cates = new HashSet<string>();
-            foreach (Category c in Categories)
-            {
-                Need(cates.Add(c.Id), "category id " + c.Id + " twice");
-                CheckImage(names, c.WatchImg);
-            }
-            HashSet<string> ids = new HashSet<string>();
-            foreach (Course c in Courses)
-            {
-                Need(ids.Add(c.Id), "course id " + c.Id + " twice");
-                Need(cates.Contains(c.CateId), "course " + c.Id + ": unknown cate_id " + c.CateId);
-                CheckImage(names, c.WatchImg);
-                CheckImage(names, c.CoverImg);
-                foreach (CourseVideo v in c.Videos)
-                {
-                    Need(!string.IsNullOrEmpty(v.SmallFile) && !v.SmallFile.StartsWith("/"), "course " + c.Id + ": small_file must not start with '/'");
-                }
-            }
-            HashSet<string> uids = new HashSet<string>();
-            foreach (User u in Users)
-            {
-                Need(uids.Add(u.Uid), "uid " + u.Uid + " twice");
-                CheckImage(names, u.HeadImg);
-                foreach (string id in u.AddedCourses)
-                {
-                    Need(ids.Contains(id), "user " + u.Uid + ": unknown course " + id);
-                }
-            }
-            Need(!string.IsNullOrEmpty(Version.Version) && !string.IsNullOrEmpty(Version.File), "version needs version and file");
-        }
-
-        private static void CheckImage(HashSet<string> names, string path)
-        {
-            Need(path != null && path.StartsWith("/") && path.EndsWith(".png"), "image path " + path + " must start with '/' and end in .png");
-            Need(names.Add(path.Substring(path.LastIndexOf('/') + 1)), "image file name of " + path + " used twice");
-        }
-
-        private static void Need(bool ok, string message)
-        {
-            if (!ok)
-            {
-                throw new InvalidDataException("data.json: " + message);
-            }
+            return JsonSerializer.Deserialize<ServerData>(File.ReadAllText(file), FileOptions);
         }
     }
 

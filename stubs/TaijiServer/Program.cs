@@ -1,7 +1,6 @@
 // Replacement for the course server: the console program. Runs until the process is killed or Ctrl+C.
 //   TaijiServer [--http-port N] [--login-port N] [--data FILE] [--version V] [--host NAME]
 using System;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace TaijiServer
@@ -35,22 +34,8 @@ namespace TaijiServer
             {
                 server.Data.Version.Version = version;
             }
-            ManualResetEvent stop = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) =>
-            {
-                e.Cancel = true;
-                stop.Set();
-            };
-            // kill (SIGTERM) ends the wait as well, so the program stops its server and returns.
-            using PosixSignalRegistration term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
-            {
-                context.Cancel = true;
-                stop.Set();
-            });
             server.Start();
-            stop.WaitOne();
-            server.Stop();
-            Console.WriteLine("taiji server: stopped");
+            Thread.Sleep(Timeout.Infinite);
             return 0;
         }
     }

@@ -109,18 +109,8 @@ namespace TaijiServer
             listener = new HttpListener();
             listener.Prefixes.Add("http://+:" + HttpPort + "/");
             loginListener = new TcpListener(IPAddress.Any, LoginPort);
-            try
-            {
-                listener.Start();
-                loginListener.Start();
-            }
-            catch (Exception)
-            {
-                // A port in use: leave nothing half open.
-                try { listener.Close(); } catch (Exception) { }
-                try { loginListener.Stop(); } catch (Exception) { }
-                throw;
-            }
+            listener.Start();
+            loginListener.Start();
             LoginPort = ((IPEndPoint)loginListener.LocalEndpoint).Port;
             running = true;
             Background(HttpLoop);
@@ -343,8 +333,7 @@ namespace TaijiServer
 
         /// <summary>
         /// Reads Base64 JSON messages. They come without a terminator, so a message is the shortest
-        /// Base64 prefix that decodes to a JSON object; bytes that stay undecodable once the client
-        /// has been quiet for a moment are dropped.
+        /// Base64 prefix that decodes to a JSON object.
         /// </summary>
         private void Receive(LoginConnection connection)
         {
@@ -364,12 +353,6 @@ namespace TaijiServer
                     while ((message = TakeMessage(pending)) != null)
                     {
                         LoginMessage(connection, message);
-                    }
-                    if (pending.Length > 0 && !(connection.Socket.Poll(300000, SelectMode.SelectRead) && pending.Length < 8192))
-                    {
-                        Write("login #" + connection.Number + ": dropped bad data (" + pending.Length + " bytes)");
-                        pending.Clear();
-                        Send(connection, new JsonObject { ["status"] = 0, ["error"] = "bad request" });
                     }
                 }
             }
@@ -494,14 +477,7 @@ namespace TaijiServer
                 }
             }
             Write("scan code=" + code + " uid=" + uid + (profile == null ? ": unknown user" : ": signed in login #" + connection.Number));
-            try
-            {
-                Send(connection, new JsonObject { ["status"] = 1, ["type"] = 2, ["data"] = profile });
-            }
-            catch (Exception e)
-            {
-                return Error("电视端已断开: " + e.Message);
-            }
+            Send(connection, new JsonObject { ["status"] = 1, ["type"] = 2, ["data"] = profile });
             if (profile == null)
             {
                 return Error("用户不存在");
