@@ -105,6 +105,21 @@ namespace SelvaZo.Tests
             Frames(60);
         }
 
+        /// <summary>Presses a key and runs the frames that handle it.</summary>
+        public void Key(KeyCode Key)
+        {
+            Host.Press(Key);
+            Frames(3);
+        }
+
+        /// <summary>Presses Enter and waits until the window it opens has slid in.</summary>
+        public T Open<T>() where T : FrameworkTv.Window
+        {
+            Key(KeyCode.Return);
+            Assert.True(Until(() => Top is T && !((FrameworkTv.Window)Top).Enter), "not opened: " + typeof(T).Name + "\n" + Host.Screen());
+            return (T)Top;
+        }
+
         public List<string> Texts() { return Host.Texts().Select(Item => Item.text).ToList(); }
 
         public bool Shows(string Text) { return Texts().Any(t => t.Contains(Text)); }

@@ -13,13 +13,6 @@ namespace SelvaZo.Tests
     /// <summary>The course jobs: Home tabs, 我的习练, 全部课程, a category, a course, its videos, the offline copy.</summary>
     public class CourseTests
     {
-        /// <summary>Presses a key and runs the frames that handle it.</summary>
-        static void Key(App App, KeyCode Key)
-        {
-            App.Host.Press(Key);
-            App.Frames(3);
-        }
-
         /// <summary>
         /// Moves to another Home tab once the covers queued by this one have loaded: Home starts the
         /// next tab's first cover on its one HttpClient even while the old tab's is still loading.
@@ -27,15 +20,7 @@ namespace SelvaZo.Tests
         static void Tab(App App, KeyCode Arrow)
         {
             Assert.True(App.Until(() => ((Home)App.Top).LoadImgs.Count == 0));
-            Key(App, Arrow);
-        }
-
-        /// <summary>Presses Enter and waits until the window it opens has slid in.</summary>
-        static T Open<T>(App App) where T : Window
-        {
-            Key(App, KeyCode.Return);
-            Assert.True(App.Until(() => App.Top is T && !((Window)App.Top).Enter), "not opened: " + typeof(T).Name + "\n" + App.Host.Screen());
-            return (T)App.Top;
+            App.Key(Arrow);
         }
 
         /// <summary>The course titles in a row of course boxes, left to right.</summary>
@@ -111,15 +96,15 @@ namespace SelvaZo.Tests
                 }
                 Assert.True(File.Exists(Conf.CachePath + "imgs/c106_watch.png"));
 
-                Key(App, KeyCode.DownArrow);
-                for (int i = 0; i < 4; i++) { Key(App, KeyCode.RightArrow); }
+                App.Key(KeyCode.DownArrow);
+                for (int i = 0; i < 4; i++) { App.Key(KeyCode.RightArrow); }
                 Assert.True(App.Until(() => App.Output.ToString().Contains("api get_course type=5 p=2 count=7")));
                 Assert.True(App.Until(() => Titles(Row).Contains("双峰贯耳与转身左蹬脚")));
                 Assert.Contains("高探马与右蹬脚", Titles(Row));
                 Assert.DoesNotContain("起势与左右野马分鬃", Titles(Row));
                 string Title = Focused(Row);
                 Assert.Equal("右揽雀尾", Title);
-                Open<Course>(App);
+                App.Open<Course>();
                 App.WaitFor("有一定基础的习练者");
                 Assert.Contains(Title, App.Texts());
             }
@@ -171,8 +156,8 @@ namespace SelvaZo.Tests
                 SelectsContainer Row = Home.SelectContainers[1];
 
                 // Right past the 4th card appends the 7th of this user's courses and asks for page 2.
-                Key(App, KeyCode.DownArrow);
-                for (int i = 0; i < 4; i++) { Key(App, KeyCode.RightArrow); }
+                App.Key(KeyCode.DownArrow);
+                for (int i = 0; i < 4; i++) { App.Key(KeyCode.RightArrow); }
                 Assert.True(App.Until(() => Titles(Row).Contains("陈式太极拳基本功")));
                 Assert.Contains("api get_course uid=1001 type=6 p=2 count=7", App.Output.ToString());
                 Assert.Equal(new[] { "白鹤亮翅与左右搂膝拗步", "手挥琵琶与左右倒卷肱", "单鞭与云手", "转身搬拦捶、如封似闭、十字手与收势", "八段锦", "太极站桩", "陈式太极拳基本功" }, Titles(Row));
@@ -194,9 +179,9 @@ namespace SelvaZo.Tests
                 Assert.True(Home.SelectContainers[1].Controls[0].BackgroundImage.width > 1);
                 Assert.True(File.Exists(Conf.CachePath + "imgs/k4_watch.png"));
 
-                Key(App, KeyCode.DownArrow);
-                Key(App, KeyCode.RightArrow);
-                Open<CategoryCourse>(App);
+                App.Key(KeyCode.DownArrow);
+                App.Key(KeyCode.RightArrow);
+                App.Open<CategoryCourse>();
                 Assert.Contains("api get_course type=4 cate_id=2 p=1", App.Output.ToString());
                 App.WaitFor("陈式太极拳基本功");
             }
@@ -209,7 +194,7 @@ namespace SelvaZo.Tests
             {
                 Tab(App, KeyCode.RightArrow);
                 App.WaitFor("共13个课件");
-                Key(App, KeyCode.DownArrow);
+                App.Key(KeyCode.DownArrow);
                 App.Host.Press(KeyCode.Return);
                 App.Frames(1);
                 CategoryCourse Page = Assert.IsType<CategoryCourse>(App.Top);
@@ -222,11 +207,11 @@ namespace SelvaZo.Tests
                 Assert.True(((CourseBox)Row.Controls[0]).Image.BackgroundImage.width > 1);
 
                 // The 12th course comes with page 2.
-                for (int i = 0; i < 12 && !Titles(Row).Contains("海底针与闪通臂"); i++) { Key(App, KeyCode.RightArrow); }
+                for (int i = 0; i < 12 && !Titles(Row).Contains("海底针与闪通臂"); i++) { App.Key(KeyCode.RightArrow); }
                 Assert.Contains("海底针与闪通臂", Titles(Row));
                 Assert.Contains("api get_course type=4 cate_id=1 p=2 count=7", App.Output.ToString());
                 string Title = Focused(Row);
-                Open<Course>(App);
+                App.Open<Course>();
                 App.WaitFor("已有");
                 Assert.Contains(Title, App.Texts());
             }
@@ -238,8 +223,8 @@ namespace SelvaZo.Tests
             using (App App = new App())
             {
                 App.WaitFor("起势与左右野马分鬃");
-                Key(App, KeyCode.DownArrow);
-                Course Page = Open<Course>(App);
+                App.Key(KeyCode.DownArrow);
+                Course Page = App.Open<Course>();
                 App.WaitFor("开始该组动作习练");
                 List<string> Texts = App.Texts();
                 Assert.Contains("起势与左右野马分鬃", Texts);
@@ -253,7 +238,7 @@ namespace SelvaZo.Tests
                 Assert.True(App.Until(() => Box.BackgroundImage.width > 1));
                 Assert.True(File.Exists(Conf.CachePath + "imgs/c101_cover.png"));
 
-                Open<VideosWindow>(App);
+                App.Open<VideosWindow>();
                 Assert.Equal(new[] { "video/101_1.mp4" }, Loads(App));
                 // A guest's start is not recorded.
                 Assert.DoesNotContain("api add_course", App.Output.ToString());
@@ -266,13 +251,13 @@ namespace SelvaZo.Tests
             using (App App = new App("1002"))
             {
                 App.WaitFor("八段锦");
-                Key(App, KeyCode.DownArrow);
-                Open<Course>(App);
+                App.Key(KeyCode.DownArrow);
+                App.Open<Course>();
                 App.WaitFor("适于中老年人");
-                Open<VideosWindow>(App);
+                App.Open<VideosWindow>();
                 Assert.True(App.Until(() => App.Output.ToString().Contains("api add_course uid=1002 video_id=401 cate_id=4")));
-                Key(App, KeyCode.RightArrow);
-                Key(App, KeyCode.LeftArrow);
+                App.Key(KeyCode.RightArrow);
+                App.Key(KeyCode.LeftArrow);
                 App.Host.Player.OnEnd();
                 App.Host.Player.OnEnd();
                 Assert.Equal(new[] { "video/401_1.mp4", "video/401_2.mp4", "video/401_1.mp4", "video/401_2.mp4", "video/401_3.mp4" }, Loads(App));
@@ -287,9 +272,9 @@ namespace SelvaZo.Tests
                 Assert.Equal(1, Count(App, "api video_practice"));
 
                 // Esc closes the window and unloads the video.
-                Open<VideosWindow>(App);
+                App.Open<VideosWindow>();
                 Assert.Equal("video/401_1.mp4", Loads(App).Last());
-                Key(App, KeyCode.Escape);
+                App.Key(KeyCode.Escape);
                 Assert.True(App.Until(() => App.Top is Course));
                 Assert.Equal(2, Count(App, "MediaPlayerCtrl.UnLoad"));
             }
@@ -302,16 +287,16 @@ namespace SelvaZo.Tests
             {
                 Tab(App, KeyCode.RightArrow);
                 App.WaitFor("共13个课件");
-                Key(App, KeyCode.DownArrow);
-                Key(App, KeyCode.RightArrow);
-                Key(App, KeyCode.RightArrow);
-                Open<CategoryCourse>(App);
+                App.Key(KeyCode.DownArrow);
+                App.Key(KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
+                App.Open<CategoryCourse>();
                 App.WaitFor("三十二式太极剑（下）");
-                Key(App, KeyCode.RightArrow);
-                Key(App, KeyCode.RightArrow);
-                Open<Course>(App);
+                App.Key(KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
+                App.Open<Course>();
                 App.WaitFor("三十二式太极剑（下）");
-                Key(App, KeyCode.Return);
+                App.Key(KeyCode.Return);
                 App.WaitFor("该课程还没有教学视频");
                 Assert.Empty(Loads(App));
                 Assert.True(App.Until(() => App.Top is Course));
@@ -334,8 +319,8 @@ namespace SelvaZo.Tests
                     App.WaitFor("起势与左右野马分鬃");
                     Tab(App, KeyCode.RightArrow);
                     App.WaitFor("共13个课件");
-                    Key(App, KeyCode.DownArrow);
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.DownArrow);
+                    App.Key(KeyCode.Return);
                     App.WaitFor("加载失败");
                 }
                 finally

@@ -14,34 +14,19 @@ namespace SelvaZo.Tests
     /// <summary>The 设置 tab: account panel and QR login, 英雄榜, 检查更新, 意见反馈, 关于我们.</summary>
     public class SettingsTests
     {
-        /// <summary>Presses a key and runs the frames that handle it.</summary>
-        static void Key(App App, KeyCode Key)
-        {
-            App.Host.Press(Key);
-            App.Frames(3);
-        }
-
         /// <summary>Opens the 设置 tab and moves down into its tiles, onto 好友排名.</summary>
         static Home Settings(App App)
         {
-            Key(App, KeyCode.RightArrow);
-            Key(App, KeyCode.RightArrow);
-            Key(App, KeyCode.DownArrow);
+            App.Key(KeyCode.RightArrow);
+            App.Key(KeyCode.RightArrow);
+            App.Key(KeyCode.DownArrow);
             return Assert.IsType<Home>(App.Top);
-        }
-
-        /// <summary>Presses Enter and waits until the window it opens has slid in.</summary>
-        static T Open<T>(App App) where T : Window
-        {
-            Key(App, KeyCode.Return);
-            Assert.True(App.Until(() => !((Window)App.Top).Enter));
-            return Assert.IsType<T>(App.Top);
         }
 
         /// <summary>Presses Esc and waits until the top window has slid out.</summary>
         static void Close(App App)
         {
-            Key(App, KeyCode.Escape);
+            App.Key(KeyCode.Escape);
             Assert.True(App.Until(() => App.Top is Home));
         }
 
@@ -79,15 +64,15 @@ namespace SelvaZo.Tests
                 SelectsContainer Grid = Home.SelectContainers[1];
                 Assert.Equal(1, Home.SelectedId);
                 Assert.Equal(0, Grid.Index);
-                Key(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 Assert.Equal(1, Grid.Index);
-                Key(App, KeyCode.DownArrow);
+                App.Key(KeyCode.DownArrow);
                 Assert.Equal(3, Grid.Index);
-                Key(App, KeyCode.LeftArrow);
+                App.Key(KeyCode.LeftArrow);
                 Assert.Equal(2, Grid.Index);
-                Key(App, KeyCode.UpArrow);
+                App.Key(KeyCode.UpArrow);
                 Assert.Equal(0, Grid.Index);
-                Key(App, KeyCode.UpArrow);
+                App.Key(KeyCode.UpArrow);
                 Assert.Equal(0, Home.SelectedId);
             }
         }
@@ -139,7 +124,7 @@ namespace SelvaZo.Tests
                         Code = NewCode(App, Code);
                         Scan(Code, Uid);
                         App.WaitFor("数据错误，请重新扫码登陆！");
-                        Key(App, KeyCode.Return);
+                        App.Key(KeyCode.Return);
                         Assert.False(App.Shows("数据错误"));
                     }
                     NewCode(App, Code);
@@ -162,13 +147,13 @@ namespace SelvaZo.Tests
                 Settings(App);
                 for (int Visit = 0; Visit < 2; Visit++)
                 {
-                    RankList RankList = Open<RankList>(App);
+                    RankList RankList = App.Open<RankList>();
                     App.WaitFor("分钟");
                     Assert.Equal(1, App.Texts().Count(Text => Text == "本周"));
                     Assert.Equal(1, App.Texts().Count(Text => Text == "本月"));
                     foreach (string TimeKey in new[] { "this_week", "this_month" })
                     {
-                        if (TimeKey == "this_month") { Key(App, KeyCode.RightArrow); }
+                        if (TimeKey == "this_month") { App.Key(KeyCode.RightArrow); }
                         SelectsContainer List = RankList.SelectContainers[1];
                         Assert.True(App.Until(() => List.Controls.Count == 6 && List.Controls[0] is RankUser), TimeKey + "\n" + App.Host.Screen());
                         List<RankUser> Rows = List.Controls.Cast<RankUser>().ToList();
@@ -184,12 +169,12 @@ namespace SelvaZo.Tests
                         }
                         Assert.True(App.Until(() => Rows.All(Row => Row.Face.BackgroundImage.width == 128)));
                         Assert.Equal(0f, List.Scroll.y);
-                        for (int i = 0; i < 6; i++) { Key(App, KeyCode.DownArrow); }
+                        for (int i = 0; i < 6; i++) { App.Key(KeyCode.DownArrow); }
                         Assert.Equal(5, List.Index);
                         Assert.True(List.Scroll.y < 0);
                         Assert.True(App.Shows(Users[5].Nickname));
                         Assert.False(App.Shows(Users[0].Nickname));
-                        while (RankList.SelectedId > 0) { Key(App, KeyCode.UpArrow); }
+                        while (RankList.SelectedId > 0) { App.Key(KeyCode.UpArrow); }
                         Assert.Equal(0f, List.Scroll.y);
                     }
                     Close(App);
@@ -203,19 +188,19 @@ namespace SelvaZo.Tests
             using (App App = new App())
             {
                 Settings(App);
-                RankList First = Open<RankList>(App);
+                RankList First = App.Open<RankList>();
                 Assert.True(App.Until(() => First.SelectContainers[1].Controls.Count == 6 && First.SelectContainers[1].Controls[0] is RankUser));
-                for (int i = 0; i < 6; i++) { Key(App, KeyCode.DownArrow); }
+                for (int i = 0; i < 6; i++) { App.Key(KeyCode.DownArrow); }
                 Assert.True(First.SelectContainers[1].Scroll.y < 0);
                 Close(App);
                 List<TaijiServer.User> Users;
                 lock (App.Server.SyncRoot) { Users = App.Server.Data.Users.ToList(); App.Server.Data.Users.Clear(); }
                 try
                 {
-                    RankList Second = Open<RankList>(App);
+                    RankList Second = App.Open<RankList>();
                     App.WaitFor("获取数据失败");
                     Assert.Equal(0f, Second.SelectContainers[1].Scroll.y);
-                    Key(App, KeyCode.DownArrow);
+                    App.Key(KeyCode.DownArrow);
                     Assert.Equal(1, Second.SelectedId);
                 }
                 finally
@@ -231,34 +216,34 @@ namespace SelvaZo.Tests
             using (App App = new App())
             {
                 Settings(App);
-                Key(App, KeyCode.RightArrow);
-                Key(App, KeyCode.Return);
+                App.Key(KeyCode.RightArrow);
+                App.Key(KeyCode.Return);
                 App.WaitFor("当前版本已是最新版，无需更新！");
-                Key(App, KeyCode.Return);
+                App.Key(KeyCode.Return);
                 Assert.False(App.Shows("当前版本"));
                 lock (App.Server.SyncRoot) { App.Server.Data.Version.Version = "2"; }
                 try
                 {
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.Return);
                     App.WaitFor("检查到有更新版本，是否更新？");
                     Assert.Equal(1, App.Texts().Count(Text => Text == "取消"));
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.Return);
                     HashSet<string> Seen = new HashSet<string>();
                     Assert.True(App.Until(() => { Seen.UnionWith(App.Texts()); return App.Shows("下载完成，是否安装新版本？"); }));
                     Assert.Contains(Seen, Text => Text.StartsWith("下载进度 "));
                     Assert.Equal(2 * 1024 * 1024, new FileInfo(Conf.CachePath + "SelvaZo.apk").Length);
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.Return);
                     Assert.Contains("Application.OpenURL: " + Conf.CachePath + "SelvaZo.apk", App.Output.ToString());
-                    Key(App, KeyCode.RightArrow);
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.RightArrow);
+                    App.Key(KeyCode.Return);
                     Assert.Empty(FrameworkTv.MessageBox.MessageBoxs);
 
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.Return);
                     App.WaitFor("检查到有更新版本，是否更新？");
                     lock (App.Server.SyncRoot) { App.Server.Data.Version.File = "SelvaZo-2.apk"; }
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.Return);
                     App.WaitFor("下载失败，请稍后再试！");
-                    Key(App, KeyCode.Return);
+                    App.Key(KeyCode.Return);
                     Assert.Empty(FrameworkTv.MessageBox.MessageBoxs);
                 }
                 finally
@@ -269,31 +254,18 @@ namespace SelvaZo.Tests
         }
 
         [Fact]
-        public void FeedbackAsAGuestAsksToSignIn()
-        {
-            using (App App = new App())
-            {
-                Settings(App);
-                Key(App, KeyCode.DownArrow);
-                Key(App, KeyCode.Return);
-                App.WaitFor("登陆后才可以反馈意见哟！");
-                Assert.IsType<Home>(App.Top);
-            }
-        }
-
-        [Fact]
         public void FeedbackSendsTheTickedItemsPackedOrJustClosesWhenNoneIsTicked()
         {
             using (App App = new App("1005"))
             {
                 int Sent = App.Server.Feedback.Count;
                 Settings(App);
-                Key(App, KeyCode.DownArrow);
-                Comment Comment = Open<Comment>(App);
+                App.Key(KeyCode.DownArrow);
+                Comment Comment = App.Open<Comment>();
                 App.WaitFor("1、视频播放不流畅");
                 Assert.True(App.Shows("5、界面操作不方便"));
-                while (Comment.SelectedId == 0) { Key(App, KeyCode.DownArrow); }
-                Key(App, KeyCode.Return);
+                while (Comment.SelectedId == 0) { App.Key(KeyCode.DownArrow); }
+                App.Key(KeyCode.Return);
                 Assert.True(App.Until(() => App.Top is Home));
                 Assert.Equal(Sent, App.Server.Feedback.Count);
                 Assert.Empty(FrameworkTv.MessageBox.MessageBoxs);
@@ -313,15 +285,15 @@ namespace SelvaZo.Tests
                     lock (App.Server.SyncRoot) { App.Server.Data.Advice[0].Title = Title; }
                 }
                 Assert.True(App.Until(() => !Comment.Enter));
-                Key(App, KeyCode.Return);
-                Key(App, KeyCode.DownArrow);
-                Key(App, KeyCode.Return);
-                Key(App, KeyCode.Return);
-                Key(App, KeyCode.DownArrow);
-                Key(App, KeyCode.Return);
+                App.Key(KeyCode.Return);
+                App.Key(KeyCode.DownArrow);
+                App.Key(KeyCode.Return);
+                App.Key(KeyCode.Return);
+                App.Key(KeyCode.DownArrow);
+                App.Key(KeyCode.Return);
                 Assert.Equal(13, Comment.Value);
-                while (Comment.SelectedId == 0) { Key(App, KeyCode.DownArrow); }
-                Key(App, KeyCode.Return);
+                while (Comment.SelectedId == 0) { App.Key(KeyCode.DownArrow); }
+                App.Key(KeyCode.Return);
                 App.WaitFor("感谢您的宝贵意见！");
                 Assert.True(App.Until(() => App.Server.Feedback.Count == Sent + 1));
                 Assert.Equal("13", App.Server.Feedback.Last().AdvId);
@@ -338,8 +310,8 @@ namespace SelvaZo.Tests
             using (App App = new App())
             {
                 Settings(App);
-                Key(App, KeyCode.DownArrow);
-                Key(App, KeyCode.RightArrow);
+                App.Key(KeyCode.DownArrow);
+                App.Key(KeyCode.RightArrow);
                 try
                 {
                     // Offline with nothing saved, online, then offline with the saved copy.
@@ -348,7 +320,7 @@ namespace SelvaZo.Tests
                         string Expected = Visit[1];
                         Conf.ProjectUrl = Visit[0];
                         string Before = App.Output.ToString();
-                        Open<Aboutus>(App);
+                        App.Open<Aboutus>();
                         Assert.True(App.Until(() => App.Output.ToString().Length > Before.Length && App.Shows(Expected)), "never shown: " + Expected + "\n" + App.Host.Screen());
                         App.Frames(10);
                         Assert.True(App.Shows(Expected));

@@ -55,7 +55,7 @@ namespace SelvaZo.Tests
         }
 
         [Fact]
-        public void EscClosesOnlyTheMessageBox()
+        public void FeedbackTellsAGuestToSignInAndEscClosesOnlyThatBox()
         {
             using (App App = new App())
             {
