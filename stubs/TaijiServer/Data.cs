@@ -21,10 +21,7 @@ namespace TaijiServer
 
         public static readonly JsonSerializerOptions FileOptions = new JsonSerializerOptions
         {
-            PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
-            ReadCommentHandling = JsonCommentHandling.Skip,
-            AllowTrailingCommas = true,
-            WriteIndented = true
+            PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower
         };
 
         public static ServerData Load(string file)

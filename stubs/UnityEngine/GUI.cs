@@ -8,11 +8,11 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseDown = 0, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        None = 0, Return = 13, Escape = 27,
         UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Home = 278, Menu = 319
     }
 
@@ -21,17 +21,13 @@ namespace UnityEngine
         public static Event current { get; set; }
         public EventType type;
         public KeyCode keyCode;
-        public char character;
         public Vector2 mousePosition;
         public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-        public void Use() { type = EventType.Used; }
     }
 
     public class GUIContent
     {
         public string text;
-        public GUIContent() { }
-        public GUIContent(string text) { this.text = text; }
     }
 
     public class RectOffset
@@ -167,11 +163,7 @@ namespace UnityEngine
             }
             if (Focused.Equals(screen) && Input.inputString.Length > 0)
             {
-                foreach (char c in Input.inputString)
-                {
-                    if (c == '\b') { if (text.Length > 0) { text = text.Substring(0, text.Length - 1); } }
-                    else { text += c; }
-                }
+                text += Input.inputString;
                 Input.inputString = string.Empty;
             }
             return text.Length > maxLength ? text.Substring(0, maxLength) : text;
