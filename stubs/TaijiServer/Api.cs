@@ -20,7 +20,7 @@ namespace TaijiServer
             }
         }
 
-        /// <summary>Answers one API request. host is the request's Host header (for absolute URLs).</summary>
+        /// <summary>Answers one API request. host is the host and port the request was sent to (for absolute URLs).</summary>
         private JsonObject Api(NameValueCollection form, string host)
         {
             string action = form["action"];
@@ -48,7 +48,7 @@ namespace TaijiServer
             {
                 reply = Error(e.Message);
             }
-            Write("api " + action + Fields(form) + " -> " + Summary(reply));
+            Console.WriteLine("api " + action + Fields(form) + " -> " + Summary(reply));
             return reply;
         }
 
@@ -214,17 +214,13 @@ namespace TaijiServer
                 }
             }
             feedback.Add(item);
-            Write("feedback from " + user.Uid + " (" + user.Nickname + "): adv_id=" + advId + " " + string.Join("；", item.Titles));
+            Console.WriteLine("feedback from " + user.Uid + " (" + user.Nickname + "): adv_id=" + advId + " " + string.Join("；", item.Titles));
             return Ok(new JsonObject { ["uid"] = user.Uid, ["adv_id"] = advId });
         }
 
         /// <summary>watch_version: the current version and the package URL on the host the client used.</summary>
         private JsonObject WatchVersion(NameValueCollection form, string host)
         {
-            if (string.IsNullOrEmpty(host))
-            {
-                host = PublicHost + (HttpPort == 80 ? string.Empty : ":" + HttpPort);
-            }
             return Ok(new JsonObject
             {
                 ["version"] = Data.Version.Version,
@@ -253,7 +249,7 @@ namespace TaijiServer
             {
                 throw new ApiException("缺少 uid");
             }
-            User user = Data.Users.Find(u => u.Uid == uid);
+            User user = FindUser(uid);
             if (user == null)
             {
                 throw new ApiException("用户不存在: " + uid);

@@ -35,10 +35,6 @@ namespace TaijiServer
         public string PublicHost { get; private set; }
         /// <summary>The last login code handed out, or null.</summary>
         public string LastCode { get; private set; }
-        /// <summary>The URL of the last QR code (without uid).</summary>
-        public string LastScanUrl { get; private set; }
-        /// <summary>Lines written to the console are also passed here when it is set.</summary>
-        public Action<string> Log { get; set; }
 
         private readonly List<Feedback> feedback = new List<Feedback>();
         private readonly List<LoginConnection> connections = new List<LoginConnection>();
@@ -88,16 +84,6 @@ namespace TaijiServer
             }
         }
 
-        /// <summary>The course ids the user has added (a copy), or null for an unknown uid.</summary>
-        public List<string> AddedCourses(string uid)
-        {
-            lock (SyncRoot)
-            {
-                User user = Data.Users.Find(u => u.Uid == uid);
-                return user == null ? null : new List<string>(user.AddedCourses);
-            }
-        }
-
         /// <summary>The URL a phone opens to confirm the code (add "&amp;uid=UID").</summary>
         public string ScanUrl(string code)
         {
@@ -115,7 +101,7 @@ namespace TaijiServer
             running = true;
             Background(HttpLoop);
             Background(LoginLoop);
-            Write("taiji server: http port " + HttpPort + ", login port " + LoginPort + ", version " + Data.Version.Version);
+            Console.WriteLine("taiji server: http port " + HttpPort + ", login port " + LoginPort + ", version " + Data.Version.Version);
         }
 
         /// <summary>Closes the HTTP listener, the login listener and every login connection.</summary>
@@ -153,16 +139,6 @@ namespace TaijiServer
             thread.Start();
         }
 
-        private void Write(string line)
-        {
-            Console.WriteLine(line);
-            Action<string> log = Log;
-            if (log != null)
-            {
-                log(line);
-            }
-        }
-
         #region HTTP
         private void HttpLoop()
         {
@@ -192,7 +168,7 @@ namespace TaijiServer
                 string path = context.Request.Url.AbsolutePath;
                 if (path == "/")
                 {
-                    Reply(context, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(Api(Form(context.Request), context.Request.Headers["Host"]).ToJsonString(ReplyOptions)));
+                    Reply(context, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(Api(Form(context.Request), context.Request.Url.Authority).ToJsonString(ReplyOptions)));
                 }
                 else if (path == "/scan")
                 {
@@ -204,19 +180,19 @@ namespace TaijiServer
                 }
                 else if (path == "/" + PackageFile())
                 {
-                    Write("package " + path);
+                    Console.WriteLine("package " + path);
                     // About 1 MB a second, as over a real network, so the app's progress can be seen.
                     Reply(context, 200, "application/vnd.android.package-archive", Package(), 60);
                 }
                 else
                 {
-                    Write("404 " + context.Request.HttpMethod + " " + path);
+                    Console.WriteLine("404 " + context.Request.HttpMethod + " " + path);
                     Reply(context, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("not found\n"));
                 }
             }
             catch (Exception e)
             {
-                Write("error: " + e.Message);
+                Console.WriteLine("error: " + e.Message);
                 try
                 {
                     Reply(context, 500, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(Error("server error").ToJsonString(ReplyOptions)));
@@ -326,7 +302,7 @@ namespace TaijiServer
                 {
                     connections.Add(connection);
                 }
-                Write("login #" + connection.Number + ": connected from " + socket.RemoteEndPoint);
+                Console.WriteLine("login #" + connection.Number + ": connected from " + socket.RemoteEndPoint);
                 Background(() => Receive(connection));
             }
         }
@@ -360,7 +336,7 @@ namespace TaijiServer
             {
                 if (running)
                 {
-                    Write("login #" + connection.Number + ": " + e.Message);
+                    Console.WriteLine("login #" + connection.Number + ": " + e.Message);
                 }
             }
             lock (SyncRoot)
@@ -372,7 +348,7 @@ namespace TaijiServer
                 }
             }
             try { connection.Socket.Close(); } catch (Exception) { }
-            Write("login #" + connection.Number + ": closed");
+            Console.WriteLine("login #" + connection.Number + ": closed");
         }
 
         private static JsonObject TakeMessage(StringBuilder pending)
@@ -402,7 +378,7 @@ namespace TaijiServer
             string type = message["type"] == null ? null : message["type"].ToString();
             if (type != "1")
             {
-                Write("login #" + connection.Number + ": unknown message " + message.ToJsonString(ReplyOptions));
+                Console.WriteLine("login #" + connection.Number + ": unknown message " + message.ToJsonString(ReplyOptions));
                 Send(connection, new JsonObject { ["status"] = 0, ["error"] = "unknown type" });
                 return;
             }
@@ -417,9 +393,8 @@ namespace TaijiServer
                 connection.Code = code;
                 codes[code] = connection;
                 LastCode = code;
-                LastScanUrl = url;
             }
-            Write("login #" + connection.Number + ": scan " + url + "&uid=UID");
+            Console.WriteLine("login #" + connection.Number + ": scan " + url + "&uid=UID");
             Send(connection, new JsonObject { ["status"] = 1, ["type"] = 1, ["data"] = Convert.ToBase64String(Images.QrPng(url)) });
         }
 
@@ -464,19 +439,19 @@ namespace TaijiServer
             {
                 if (code == null || !codes.TryGetValue(code, out connection))
                 {
-                    Write("scan code=" + code + " uid=" + uid + ": unknown code");
+                    Console.WriteLine("scan code=" + code + " uid=" + uid + ": unknown code");
                     return Error("二维码无效或已过期");
                 }
                 // A code is good for one scan.
                 codes.Remove(code);
                 connection.Code = null;
-                User user = Data.Users.Find(u => u.Uid == uid);
+                User user = FindUser(uid);
                 if (user != null)
                 {
                     profile = Profile(user);
                 }
             }
-            Write("scan code=" + code + " uid=" + uid + (profile == null ? ": unknown user" : ": signed in login #" + connection.Number));
+            Console.WriteLine("scan code=" + code + " uid=" + uid + (profile == null ? ": unknown user" : ": signed in login #" + connection.Number));
             Send(connection, new JsonObject { ["status"] = 1, ["type"] = 2, ["data"] = profile });
             if (profile == null)
             {

@@ -157,11 +157,12 @@ namespace SelvaZo.Tests
                         SelectsContainer List = RankList.SelectContainers[1];
                         Assert.True(App.Until(() => List.Controls.Count == 6 && List.Controls[0] is RankUser), TimeKey + "\n" + App.Host.Screen());
                         List<RankUser> Rows = List.Controls.Cast<RankUser>().ToList();
+                        Func<TaijiServer.User, double> Time = u => TimeKey == "this_week" ? u.WeekSeconds : u.MonthSeconds;
                         List<TaijiServer.User> Users;
-                        lock (App.Server.SyncRoot) { Users = App.Server.Data.Users.OrderByDescending(u => TimeKey == "this_week" ? u.WeekSeconds : u.MonthSeconds).ThenBy(u => u.Uid, StringComparer.Ordinal).ToList(); }
+                        lock (App.Server.SyncRoot) { Users = App.Server.Data.Users.OrderByDescending(Time).ThenBy(u => u.Uid, StringComparer.Ordinal).ToList(); }
                         for (int i = 0; i < Rows.Count; i++)
                         {
-                            double Seconds = Math.Round(TimeKey == "this_week" ? Users[i].WeekSeconds : Users[i].MonthSeconds), First = Math.Round(TimeKey == "this_week" ? Users[0].WeekSeconds : Users[0].MonthSeconds);
+                            double Seconds = Math.Round(Time(Users[i])), First = Math.Round(Time(Users[0]));
                             Assert.Equal("<b>" + (i + 1) + "</b>", Rows[i].No.Text);
                             Assert.Equal(Users[i].Nickname, Rows[i].NickName.Text);
                             Assert.Equal(Math.Round(Seconds / 60) + "分钟", Rows[i].mnt.Text);
