@@ -32,8 +32,9 @@ namespace FrameworkTv
 
         /// <summary>
         /// 必须在主线程执行的操作
+        /// Added from download and socket threads while OnGUI takes them, so the queue is thread-safe.
         /// </summary>
-        public static List<System.Action> MainThreadActions = new List<System.Action>();
+        public static System.Collections.Concurrent.BlockingCollection<System.Action> MainThreadActions = new System.Collections.Concurrent.BlockingCollection<System.Action>();
         public static SelectsContainer SelectContainer;
 
         public static KeyCode KeyCode;
@@ -134,10 +135,8 @@ namespace FrameworkTv
 
                 // Each action is removed before it runs, so an action queued by another action
                 // runs in the same frame.
-                while (MainThreadActions.Count > 0)
+                while (MainThreadActions.TryTake(out Action))
                 {
-                    Action = MainThreadActions[0];
-                    MainThreadActions.RemoveAt(0);
                     Action();
                 }
 

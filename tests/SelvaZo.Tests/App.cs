@@ -55,7 +55,7 @@ namespace SelvaZo.Tests
             // handlers that Home1 and Home2 build once bound to the new Home.
             FrameworkTv.GDI.Windows.Clear();
             FrameworkTv.MessageBox.MessageBoxs.Clear();
-            FrameworkTv.GDI.MainThreadActions.Clear();
+            while (FrameworkTv.GDI.MainThreadActions.TryTake(out _)) { }
             FrameworkTv.GDI.KeyCode = KeyCode.None;
             Pages.RankList.LoadImgs.Clear();
             foreach (string Name in new[] { "Home1.Action1", "Home2.Action1", "Home2.ScrollAction" })

@@ -50,7 +50,7 @@ namespace SelvaZo.Tests
             Tv.GDI.Init(60, 1920, false);
             Conf.Init();
             Tv.GDI.Windows.Clear();
-            Tv.GDI.MainThreadActions.Clear();
+            while (Tv.GDI.MainThreadActions.TryTake(out _)) { }
             Tv.MessageBox.MessageBoxs.Clear();
             Tv.GDI.KeyCode = KeyCode.None;
             OnGUI = Tv.GDI.OnGUI;
