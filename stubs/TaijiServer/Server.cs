@@ -85,7 +85,7 @@ namespace TaijiServer
         }
 
         /// <summary>The URL a phone opens to confirm the code (add "&amp;uid=UID").</summary>
-        public string ScanUrl(string code)
+        private string ScanUrl(string code)
         {
             return "http://" + PublicHost + (HttpPort == 80 ? string.Empty : ":" + HttpPort) + "/scan?code=" + code;
         }

@@ -146,8 +146,7 @@ namespace SelvaZo.Tests
                 string OldCode = App.Server.LastCode;
                 Tab(App, KeyCode.RightArrow);
                 Tab(App, KeyCode.RightArrow);
-                Assert.True(App.Until(() => App.Server.LastCode != null && App.Server.LastCode != OldCode));
-                using (System.Net.WebClient Phone = new System.Net.WebClient()) { Phone.DownloadString(App.Server.ScanUrl(App.Server.LastCode) + "&uid=1001"); }
+                SettingsTests.Scan(SettingsTests.NewCode(App, OldCode), "1001");
                 Assert.True(App.Until(() => Conf.UserBox.uid == "1001"));
                 Tab(App, KeyCode.LeftArrow);
                 Tab(App, KeyCode.LeftArrow);
@@ -207,7 +206,12 @@ namespace SelvaZo.Tests
                 Assert.True(((CourseBox)Row.Controls[0]).Image.BackgroundImage.width > 1);
 
                 // The 12th course comes with page 2.
-                for (int i = 0; i < 12 && !Titles(Row).Contains("海底针与闪通臂"); i++) { App.Key(KeyCode.RightArrow); }
+                for (int i = 0; i < 12 && !Titles(Row).Contains("海底针与闪通臂"); i++)
+                {
+                    App.Key(KeyCode.RightArrow);
+                    // Once the row ends at page 1's last course (the 7th), page 2 is on its way.
+                    Assert.True(App.Until(() => ((CourseBox)Row.Controls.Last()).ParentJsonIndex != 6));
+                }
                 Assert.Contains("海底针与闪通臂", Titles(Row));
                 Assert.Contains("api get_course type=4 cate_id=1 p=2 count=7", App.Output.ToString());
                 string Title = Focused(Row);

@@ -31,7 +31,7 @@ namespace SelvaZo.Tests
         }
 
         /// <summary>What a phone does with the code: opens the scan address with a uid.</summary>
-        static void Scan(string Code, string Uid)
+        internal static void Scan(string Code, string Uid)
         {
             using (System.Net.Http.HttpClient Client = new System.Net.Http.HttpClient())
             {
@@ -40,7 +40,7 @@ namespace SelvaZo.Tests
         }
 
         /// <summary>Waits for a QR code newer than OldCode to be shown, and returns it.</summary>
-        static string NewCode(App App, string OldCode)
+        internal static string NewCode(App App, string OldCode)
         {
             FieldInfo LoginCode = typeof(UserBox).GetField("LoginCode", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.True(App.Until(() => App.Server.LastCode != OldCode && ((Framework.Control)LoginCode.GetValue(Conf.UserBox)).BackgroundImage.width > 1), "no new code shown\n" + App.Output);
