@@ -153,7 +153,7 @@ namespace Framework
         /// </summary>
         public static void OnClick(EventsControl Control)
         {
-            if (!Disable && Control.OnClick != null)
+            if (!Disable && !Control.Disable && Control.OnClick != null)
                 if (TouchList[0].phase == TouchPhase.Ended)
                     if (TouchCount == 1)
                         if (TouchList[0].CurTick - TouchList[0].BeginTick < MinTickInternal)
@@ -231,16 +231,14 @@ namespace Framework
             ft = Control.Rect.y - Control.PaintRect.y - Control.Parent.PaintRect.y;
             if (ft > 0)
             {
-                // Unlike the width case, the test uses the parent's full Rect.height while the
-                // trim uses its PaintRect.height.
-                if (ft + Control.PaintRect.height > Control.Parent.Rect.height)
+                if (ft + Control.PaintRect.height > Control.Parent.PaintRect.height)
                 {
                     Control.PaintRect.height -= ft + Control.PaintRect.height - Control.Parent.PaintRect.height;
                 }
             }
             else
             {
-                if (Control.PaintRect.height > Control.Parent.Rect.height)
+                if (Control.PaintRect.height > Control.Parent.PaintRect.height)
                 {
                     Control.PaintRect.height -= Control.PaintRect.height - Control.Parent.PaintRect.height;
                 }

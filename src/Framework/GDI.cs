@@ -24,7 +24,7 @@ namespace Framework
             Application.targetFrameRate = FrameRate;
             GUIWidth = Width;
             GUIWidthScale = width / GUIWidth;
-            GUIHeight = height * GUIWidthScale;
+            GUIHeight = height / GUIWidthScale;
             GDI.UseSystemScale = UseSystemScale;
 
             for (Byte i = 0; i < Events.TouchList.Length; i++)

@@ -62,13 +62,13 @@ namespace Framework
         public static double UnixTime(DateTime DateTime)
         {
             // UnixTimeStart has Unspecified kind, so the result uses whatever clock the argument
-            // is in; the no-argument overload uses local time, not UTC.
+            // is in; the no-argument overload uses UTC, as a Unix timestamp does.
             return DateTime.Subtract(UnixTimeStart).TotalSeconds;
         }
 
         public static double UnixTime()
         {
-            return DateTime.Now.Subtract(UnixTimeStart).TotalSeconds;
+            return DateTime.UtcNow.Subtract(UnixTimeStart).TotalSeconds;
         }
 
         /// <summary>

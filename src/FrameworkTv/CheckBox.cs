@@ -49,6 +49,8 @@ namespace FrameworkTv
 
         public override void Repaint()
         {
+            // The background is drawn first, under the box and label.
+            base.Repaint();
             // The group makes the texture and label rects relative to Rect.
             GUI.BeginGroup(Rect);
             GUI.DrawTexture(UnCheckedT2DRect, UnCheckedT2D);
@@ -58,9 +60,6 @@ namespace FrameworkTv
             }
             Label.Repaint();
             GUI.EndGroup();
-
-            // The background is drawn after the box and label.
-            base.Repaint();
         }
     }
 }

@@ -57,7 +57,7 @@ namespace FrameworkTv
             // Scale = screen width / design width. For example, a 1920 screen with a 1280 design
             // width gives 1.5.
             GUIWidthScale = width / GUIWidth;
-            GUIHeight = height * GUIWidthScale;
+            GUIHeight = height / GUIWidthScale;
             GDI.UseSystemScale = UseSystemScale;
         }
 
@@ -144,11 +144,12 @@ namespace FrameworkTv
                 // painted.
                 if (MessageBox.MessageBoxs.Count == 0)
                 {
-                    if (Windows[0].SelectContainers == null)
+                    // A window without select containers has no focused control, so only Esc acts on it.
+                    if (Windows[0].SelectContainers == null || Windows[0].SelectContainers.Length == 0)
                     {
                         SelectContainer = null;
                     }
-                    else if (Windows[0].SelectContainers.Length > 0)
+                    else
                     {
                         // The focused container comes from SelectedId, and the focused control
                         // from that container's Index.
@@ -163,7 +164,7 @@ namespace FrameworkTv
                     MessageBox.MessageBoxs[0].Repaint();
                 }
 
-                if (KeyCode != KeyCode.None)
+                if (KeyCode == KeyCode.Escape || (KeyCode != KeyCode.None && SelectContainer != null))
                 {
                     switch (KeyCode)
                     {

@@ -25,12 +25,12 @@ namespace SelvaZo
                 if (FileName.Length > 0 && System.IO.File.Exists(FileName)) { bytes_old = System.IO.File.ReadAllBytes(FileName); }
                 if (JSonData != null)
                 {
-                    // A failed reply, or one under 3 bytes, falls back to the saved copy. Escaped
-                    // "\/" becomes "/" before parsing.
+                    // A failed reply, or one under 3 bytes, falls back to the saved copy and is not
+                    // saved. Escaped "\/" becomes "/" before parsing.
                     if (Error != null || bytes.Length < 3) { if (bytes_old != null) {  JSonData.Parse2me(Encoding.UTF8.GetString(bytes_old).Replace("\\/", "/")); } }
                     else { JSonData.Parse2me(Encoding.UTF8.GetString(bytes).Replace("\\/", "/")); }
                 }
-                if (FileName.Length > 0 && Error == null && !bytes.Equals(bytes_old)) { System.IO.File.WriteAllBytes(FileName, bytes); }
+                if (FileName.Length > 0 && Error == null && bytes.Length > 2 && !bytes.Equals(bytes_old)) { System.IO.File.WriteAllBytes(FileName, bytes); }
             }
             catch (Exception E) { Debug.Log(E.Message); }
             finally { if (Action != null) { Action(); } }

@@ -75,7 +75,7 @@ namespace SelvaZo
             // side of the text.
             Container.Rect.width = Rect.width / 3;
             Content.Rect.width = Container.Rect.width - Content.Rect.x * 2;
-            Container.Rect.x = (Rect.width - Content.Rect.width) / 2;
+            Container.Rect.x = (Rect.width - Container.Rect.width) / 2;
 
             SelectContainers[0] = new SelectsContainer()
             {

@@ -273,7 +273,6 @@ namespace TaijiServer
             public Socket Socket;
             public string Code;
             public readonly object SendLock = new object();
-            public DateTime LastSend = DateTime.MinValue;
         }
 
         private int connectionCount;
@@ -410,21 +409,15 @@ namespace TaijiServer
         }
 
         /// <summary>
-        /// One message in one write, and at least 300 ms after the previous one, because the client
-        /// reads every 100 ms and takes each read as one whole message.
+        /// One message in one write, so messages sent from the socket's and the scan's threads do
+        /// not interleave.
         /// </summary>
         private void Send(LoginConnection connection, JsonObject message)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(message.ToJsonString(ReplyOptions));
             lock (connection.SendLock)
             {
-                TimeSpan wait = connection.LastSend.AddMilliseconds(300) - DateTime.UtcNow;
-                if (wait > TimeSpan.Zero)
-                {
-                    Thread.Sleep(wait);
-                }
                 connection.Socket.Send(bytes);
-                connection.LastSend = DateTime.UtcNow;
             }
         }
 

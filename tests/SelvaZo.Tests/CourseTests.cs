@@ -13,13 +13,9 @@ namespace SelvaZo.Tests
     /// <summary>The course jobs: Home tabs, 我的习练, 全部课程, a category, a course, its videos, the offline copy.</summary>
     public class CourseTests
     {
-        /// <summary>
-        /// Moves to another Home tab once the covers queued by this one have loaded: Home starts the
-        /// next tab's first cover on its one HttpClient even while the old tab's is still loading.
-        /// </summary>
+        /// <summary>Moves to another Home tab, whether or not its covers have loaded.</summary>
         static void Tab(App App, KeyCode Arrow)
         {
-            Assert.True(App.Until(() => ((Home)App.Top).LoadImgs.Count == 0));
             App.Key(Arrow);
         }
 
@@ -205,6 +201,19 @@ namespace SelvaZo.Tests
                 Assert.True(App.Until(() => !Page.Enter && Page.LoadImgs.Count == 0));
                 Assert.True(((CourseBox)Row.Controls[0]).Image.BackgroundImage.width > 1);
 
+                // The 4th step right asks for page 2; a course page opened while it loads leaves
+                // the page to fill the row.
+                for (int i = 0; i < 3; i++) { App.Key(KeyCode.RightArrow); }
+                App.Host.Press(KeyCode.RightArrow);
+                App.Frames(1);
+                App.Host.Press(KeyCode.Return);
+                App.Frames(1);
+                Assert.IsType<Course>(App.Top);
+                Assert.True(App.Until(() => !((Window)App.Top).Enter));
+                App.Key(KeyCode.Escape);
+                Assert.True(App.Until(() => App.Top == Page));
+                Assert.Contains("api get_course type=4 cate_id=1 p=2 count=7", App.Output.ToString());
+
                 // The 12th course comes with page 2.
                 for (int i = 0; i < 12 && !Titles(Row).Contains("海底针与闪通臂"); i++)
                 {
@@ -213,7 +222,6 @@ namespace SelvaZo.Tests
                     Assert.True(App.Until(() => ((CourseBox)Row.Controls.Last()).ParentJsonIndex != 6));
                 }
                 Assert.Contains("海底针与闪通臂", Titles(Row));
-                Assert.Contains("api get_course type=4 cate_id=1 p=2 count=7", App.Output.ToString());
                 string Title = Focused(Row);
                 App.Open<Course>();
                 App.WaitFor("已有");

@@ -145,18 +145,28 @@ namespace SelvaZo.Tests
         {
             int Clicks = 0;
             Window Window = TouchWindow();
-            Button(Window, () => Clicks++);
+            Label Disabled = Button(Window, () => Clicks++);
             // An empty panel beside the button: a tap on it reaches nothing.
             Window.AddChild(new Panel { Rect = new Rect(400, 400, 300, 100) });
+            // A button in a panel that its own panel cuts off below y 400.
+            Panel Outer = new Panel { Rect = new Rect(800, 100, 400, 300) }, Inner = new Panel { Rect = new Rect(0, 200, 400, 300) };
+            Window.AddChild(Outer);
+            Outer.AddChild(Inner);
+            Inner.AddChild(new Label { Text = "Cut", Rect = new Rect(0, 0, 400, 250), OnClick = () => Clicks++ });
             Frame();
             Tap(450, 420);
+            Tap(1000, 450);
             Mouse(150, 120, true, false, false);
             Thread.Sleep(250);
             Mouse(150, 120, false, false, true);
             Mouse(150, 120, true, false, false);
             Mouse(153, 120, false, false, true);
             Tap(350, 120);
+            Disabled.Disable = true;
+            Tap(150, 120);
             Assert.Equal(0, Clicks);
+            Tap(1000, 350);
+            Assert.Equal(1, Clicks);
         }
 
         /// <summary>A 400x300 panel at (100, 100) holding 490 high of labels: it scrolls 190.</summary>
@@ -314,6 +324,11 @@ namespace SelvaZo.Tests
             Assert.True(Alone.Checked);
             Tap(620, 120);
             Assert.False(Alone.Checked);
+            // A background lies under the box and its label.
+            Alone.BackgroundImage = new Texture2D(1, 1);
+            Alone.Label.Text = "Alone";
+            Frame();
+            Assert.True(GUI.Drawn.FindIndex(Item => Item.image == Alone.BackgroundImage) < GUI.Drawn.FindIndex(Item => Item.text == "Alone"));
         }
 
         [Fact]
@@ -446,6 +461,16 @@ namespace SelvaZo.Tests
         public void Time2StringSaysHowLongAgo()
         {
             Assert.Equal("2小时前", Global.time2string((uint)Global.UnixTime() - 7200));
+            // A real Unix timestamp, on a machine west of UTC.
+            string Zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try { Assert.Equal("2小时前", Global.time2string((uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 7200)); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", Zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
@@ -495,6 +520,17 @@ namespace SelvaZo.Tests
             Assert.False(Alone.Checked);
             Frame(KeyCode.UpArrow);
             Assert.Same(Boxes[1], Tv.SelectsContainer.SelectControl);
+            Alone.BackgroundImage = new Texture2D(1, 1);
+            Alone.Label.Text = "Alone";
+            Frame();
+            Assert.True(GUI.Drawn.FindIndex(Item => Item.image == Alone.BackgroundImage) < GUI.Drawn.FindIndex(Item => Item.text == "Alone"));
+
+            // A window with nothing to choose takes arrows and Enter without acting on the one beneath.
+            Tv.Window Second = new Tv.Window();
+            Frames(60);
+            Assert.False(Second.Enter);
+            foreach (KeyCode Key in new[] { KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.Return }) { Frame(Key); }
+            Assert.Equal(new[] { false, true, false }, Boxes.Select(Box => Box.Checked));
         }
 
         [Fact]

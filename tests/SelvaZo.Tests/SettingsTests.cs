@@ -140,6 +140,44 @@ namespace SelvaZo.Tests
         }
 
         [Fact]
+        public void ALoginMessageSplitOverReadsOrSentWithTheNextIsReadWhole()
+        {
+            // The test is the login server here, to choose how the messages are cut.
+            System.Net.Sockets.TcpListener Listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            Listener.Start();
+            try
+            {
+                using (App App = new App())
+                {
+                    Conf.Port = ((System.Net.IPEndPoint)Listener.LocalEndpoint).Port;
+                    Settings(App);
+                    Assert.True(App.Until(() => Listener.Pending()));
+                    using (System.Net.Sockets.Socket Peer = Listener.AcceptSocket())
+                    {
+                        Peer.ReceiveTimeout = 5000;
+                        Peer.Receive(new byte[64]);
+                        byte[] Code = System.Text.Encoding.UTF8.GetBytes("{\"status\":1,\"type\":1,\"data\":\"" + Convert.ToBase64String(new Texture2D(8, 8).EncodeToPNG()) + "\"}");
+                        byte[] Profile = System.Text.Encoding.UTF8.GetBytes("{\"status\":1,\"type\":2,\"data\":{\"uid\":\"1001\",\"nickname\":\"张明\",\"sex\":\"0\",\"birthday\":\"1956-03-12\",\"pos_city\":\"北京\",\"head_img\":\"/head/u1001.png\"}}");
+                        Peer.Send(Code, Code.Length / 2, System.Net.Sockets.SocketFlags.None);
+                        System.Threading.Thread.Sleep(300);
+                        Peer.Send(Code.Skip(Code.Length / 2).ToArray());
+                        FieldInfo LoginCode = typeof(UserBox).GetField("LoginCode", BindingFlags.Instance | BindingFlags.NonPublic);
+                        Assert.True(App.Until(() => ((Framework.Control)LoginCode.GetValue(Conf.UserBox)).BackgroundImage.width == 8));
+                        // A new code and the sign-in in one write.
+                        Peer.Send(Code.Concat(Profile).ToArray());
+                        App.WaitFor("张明");
+                        Assert.Equal(Profile, File.ReadAllBytes(Conf.TablesData["users"] + "1001"));
+                    }
+                }
+            }
+            finally
+            {
+                Conf.Port = App.Server.LoginPort;
+                Listener.Stop();
+            }
+        }
+
+        [Fact]
         public void HeroListShowsWeekAndMonthRowsAndScrollsOnEveryVisit()
         {
             using (App App = new App())

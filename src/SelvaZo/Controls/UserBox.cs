@@ -28,6 +28,11 @@ namespace SelvaZo.Controls
         #region 字段
         private Socket Socket;
 
+        /// <summary>
+        /// Bytes read from the socket that do not yet make a whole message.
+        /// </summary>
+        private List<byte> Received = new List<byte>();
+
         private Thread Thread;
 
         public LitJson.JsonData JSonData = new LitJson.JsonData();
@@ -276,8 +281,28 @@ namespace SelvaZo.Controls
                 && name.IndexOf('/') < 0 && name.IndexOf('\\') < 0;
         }
         /// <summary>
-        /// Polls the socket every 100 ms on a background thread and handles each read as one whole
-        /// JSON message.
+        /// Length of the first whole JSON object in Bytes, or 0 while it is still incomplete.
+        /// </summary>
+        private static int MessageEnd(List<byte> Bytes)
+        {
+            int Depth = 0;
+            bool InString = false;
+            for (int i = 0; i < Bytes.Count; i++)
+            {
+                if (InString)
+                {
+                    if (Bytes[i] == '\\') { i++; }
+                    else if (Bytes[i] == '"') { InString = false; }
+                }
+                else if (Bytes[i] == '"') { InString = true; }
+                else if (Bytes[i] == '{') { Depth++; }
+                else if (Bytes[i] == '}' && --Depth == 0) { return i + 1; }
+            }
+            return 0;
+        }
+        /// <summary>
+        /// Polls the socket every 100 ms on a background thread. A message may come in several
+        /// reads, and several in one read, so each turn handles the first whole JSON object read.
         /// </summary>
         private void Receive()
         {
@@ -293,11 +318,18 @@ namespace SelvaZo.Controls
                 byte[] bytes = new byte[a];
                 // An empty receive would block until data came, and a socket closed meanwhile
                 // throws on this thread, so nothing is read while nothing is waiting.
-                if (bytes.Length < 1)
+                if (bytes.Length > 0)
+                {
+                    Socket.Receive(bytes);
+                    Received.AddRange(bytes);
+                }
+                int End = MessageEnd(Received);
+                if (End < 1)
                 {
                     continue;
                 }
-                Socket.Receive(bytes);
+                bytes = Received.GetRange(0, End).ToArray();
+                Received.RemoveRange(0, End);
                 // Turns escaped slashes back into plain ones before parsing.
                 JSonData = LitJson.JsonData.Parse(System.Text.Encoding.UTF8.GetString(bytes).Replace("\\/", "/"));
                 if (JSonData == null || JSonData["status"] == null || JSonData["status"].Equals((LitJson.JsonData)0))
@@ -310,9 +342,11 @@ namespace SelvaZo.Controls
                     case 0:
                         break;
                     case 1:
+                        // Read now: the next message replaces JSonData before the action runs.
+                        string Code = (string)JSonData["data"];
                         GDI.MainThreadActions.Add(() =>
                         {
-                            LoginCode.BackgroundImage.LoadImage(Convert.FromBase64String((string)JSonData["data"]));
+                            LoginCode.BackgroundImage.LoadImage(Convert.FromBase64String(Code));
                         });
                         break;
                     case 2:

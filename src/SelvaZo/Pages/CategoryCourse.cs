@@ -30,7 +30,7 @@ namespace SelvaZo.Pages
 		/// <summary>
 		/// 课程数据
 		/// </summary>
-		static JsonData video;
+		JsonData video;
 
         Network.HttpClient HttpClient = new Network.HttpClient();
 
@@ -344,8 +344,9 @@ namespace SelvaZo.Pages
         
         public void AddJSon()
         {
-            // Skips the update if the viewer has left this page before the response arrived.
-            if (GDI.Windows[0] != this) { return; }
+            // Skips the update if the viewer has left this page before the response arrived; a
+            // course page opened on top of it leaves the row to be filled.
+            if (Close) { return; }
             MoreJSonData = MoreJSonData.me;
             // On any failure, more stays false, so no further pages are requested.
             if (!MoreJSonData.ContainsKey("status")) { return; }

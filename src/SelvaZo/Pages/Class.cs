@@ -462,6 +462,8 @@ namespace Framework
 
         public override void Repaint()
         {
+            // The tap test and the background come first, so the background lies under the box.
+            base.Repaint();
             GUI.BeginGroup(Rect);
             GUI.DrawTexture(UnCheckedT2DRect, UnCheckedT2D);
             if (Checked)
@@ -470,7 +472,6 @@ namespace Framework
             }
             Label.Repaint();
             GUI.EndGroup();
-            base.Repaint();
         }
     }
     class CheckBoxList : ControlContainer

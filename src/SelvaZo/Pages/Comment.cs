@@ -173,12 +173,12 @@ namespace SelvaZo.Pages
             return Options;
         }
         /// <summary>
-        /// Rebuilds the list, which also clears the ticks. Value is only recomputed on the next
-        /// click.
+        /// Rebuilds the list, which also clears the ticks and Value.
         /// </summary>
         void AddItems(string[] Selects)
         {
             SelectContainers[0].Controls.Clear();
+            Value = 0;
             for (byte i = 0; i < Selects.Length; i++)
             {
                 CommentItem Select = new CommentItem();

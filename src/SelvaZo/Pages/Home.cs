@@ -36,26 +36,25 @@ namespace SelvaZo.Pages
         /// </summary>
         public List<T2dFromUrl> LoadImgs = new List<T2dFromUrl>();
         T2dFromUrl BusyT2dFromUrl;
-        void ChgFree()
+        void ChgFree(T2dFromUrl Done)
         {
-            // The guard covers a queue cleared by a tab switch while a download was still running.
-            if (LoadImgs.Count > 0)
-                LoadImgs.RemoveAt(0);
+            // Removes the finished item, which a tab switch may already have cleared.
+            LoadImgs.Remove(Done);
         }
         public override void Repaint()
         {
             Graphics.DrawTexture(Rect, FrameworkTv.Global.WindowColorT2D);
-            // A new download starts only when the head item changes, so each queued image is
-            // requested once, in order, through one HttpClient.
-            if (LoadImgs.Count > 0 && BusyT2dFromUrl != LoadImgs[0])
+            // A new download starts only when the head item changes and the client is free, so
+            // each queued image is requested once, in order, through one HttpClient.
+            if (LoadImgs.Count > 0 && BusyT2dFromUrl != LoadImgs[0] && !HttpClient.IsBusy)
             {
-                BusyT2dFromUrl = LoadImgs[0];
+                T2dFromUrl Done = BusyT2dFromUrl = LoadImgs[0];
                 API.DownLoadImage
                     (
                         BusyT2dFromUrl.Image,
                             BusyT2dFromUrl.url,
                         null,
-                        ChgFree,
+                        () => ChgFree(Done),
                         HttpClient
                     );
             }
