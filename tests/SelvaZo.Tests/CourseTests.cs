@@ -13,12 +13,6 @@ namespace SelvaZo.Tests
     /// <summary>The course jobs: Home tabs, 我的习练, 全部课程, a category, a course, its videos, the offline copy.</summary>
     public class CourseTests
     {
-        /// <summary>Moves to another Home tab, whether or not its covers have loaded.</summary>
-        static void Tab(App App, KeyCode Arrow)
-        {
-            App.Key(Arrow);
-        }
-
         /// <summary>The course titles in a row of course boxes, left to right.</summary>
         static List<string> Titles(SelectsContainer Row)
         {
@@ -48,7 +42,7 @@ namespace SelvaZo.Tests
             {
                 Home Home = Assert.IsType<Home>(App.Top);
                 App.WaitFor("起势与左右野马分鬃");
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 Assert.Equal(1, Home.Index);
                 Assert.IsType<Home2>(Home.Controls[0]);
                 App.WaitFor("共13个课件");
@@ -59,11 +53,11 @@ namespace SelvaZo.Tests
                 Assert.Equal(Selected.rect.x, Line.rect.x);
                 Assert.Equal(Selected.rect.width, Line.rect.width);
 
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 Assert.IsType<Home3>(Home.Controls[0]);
                 App.WaitFor("扫码登陆");
-                Tab(App, KeyCode.LeftArrow);
-                Tab(App, KeyCode.LeftArrow);
+                App.Key(KeyCode.LeftArrow);
+                App.Key(KeyCode.LeftArrow);
                 Assert.Equal(0, Home.Index);
                 Assert.IsType<Home1>(Home.Controls[0]);
                 App.WaitFor("起势与左右野马分鬃");
@@ -140,12 +134,12 @@ namespace SelvaZo.Tests
                 Home Home = Assert.IsType<Home>(App.Top);
                 App.WaitFor("起势与左右野马分鬃");
                 string OldCode = App.Server.LastCode;
-                Tab(App, KeyCode.RightArrow);
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 SettingsTests.Scan(SettingsTests.NewCode(App, OldCode), "1001");
                 Assert.True(App.Until(() => Conf.UserBox.uid == "1001"));
-                Tab(App, KeyCode.LeftArrow);
-                Tab(App, KeyCode.LeftArrow);
+                App.Key(KeyCode.LeftArrow);
+                App.Key(KeyCode.LeftArrow);
                 Assert.True(App.Until(() => Home.SelectContainers.Length == 2 && Home.SelectContainers[1].Controls.Count == 6));
                 Assert.Contains("api get_course uid=1001 type=6 p=1 count=7", App.Output.ToString());
                 SelectsContainer Row = Home.SelectContainers[1];
@@ -165,7 +159,7 @@ namespace SelvaZo.Tests
             using (App App = new App())
             {
                 Home Home = Assert.IsType<Home>(App.Top);
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 App.WaitFor("共13个课件");
                 Assert.Contains("二十四式太极拳", App.Texts());
                 Assert.Equal(new[] { "二十四式太极拳", "陈式太极拳", "太极剑", "太极养生功" }, Home.SelectContainers[1].Controls.Select(Box => ((CategoryBox)Box).Label1.Text));
@@ -187,7 +181,7 @@ namespace SelvaZo.Tests
         {
             using (App App = new App())
             {
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 App.WaitFor("共13个课件");
                 App.Key(KeyCode.DownArrow);
                 App.Host.Press(KeyCode.Return);
@@ -297,7 +291,7 @@ namespace SelvaZo.Tests
         {
             using (App App = new App())
             {
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 App.WaitFor("共13个课件");
                 App.Key(KeyCode.DownArrow);
                 App.Key(KeyCode.RightArrow);
@@ -321,15 +315,15 @@ namespace SelvaZo.Tests
             using (App App = new App())
             {
                 App.WaitFor("起势与左右野马分鬃");
-                Tab(App, KeyCode.RightArrow);
+                App.Key(KeyCode.RightArrow);
                 App.WaitFor("共13个课件");
                 Assert.True(App.Until(() => ((Home)App.Top).LoadImgs.Count == 0));
                 App.Server.Stop();
                 try
                 {
-                    Tab(App, KeyCode.LeftArrow);
+                    App.Key(KeyCode.LeftArrow);
                     App.WaitFor("起势与左右野马分鬃");
-                    Tab(App, KeyCode.RightArrow);
+                    App.Key(KeyCode.RightArrow);
                     App.WaitFor("共13个课件");
                     App.Key(KeyCode.DownArrow);
                     App.Key(KeyCode.Return);

@@ -39,11 +39,16 @@ namespace SelvaZo.Tests
             }
         }
 
+        /// <summary>The QR code the account panel shows.</summary>
+        static Texture2D ShownCode()
+        {
+            return ((Framework.Control)typeof(UserBox).GetField("LoginCode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Conf.UserBox)).BackgroundImage;
+        }
+
         /// <summary>Waits for a QR code newer than OldCode to be shown, and returns it.</summary>
         internal static string NewCode(App App, string OldCode)
         {
-            FieldInfo LoginCode = typeof(UserBox).GetField("LoginCode", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(App.Until(() => App.Server.LastCode != OldCode && ((Framework.Control)LoginCode.GetValue(Conf.UserBox)).BackgroundImage.width > 1), "no new code shown\n" + App.Output);
+            Assert.True(App.Until(() => App.Server.LastCode != OldCode && ShownCode().width > 1), "no new code shown\n" + App.Output);
             return App.Server.LastCode;
         }
 
@@ -161,8 +166,7 @@ namespace SelvaZo.Tests
                         Peer.Send(Code, Code.Length / 2, System.Net.Sockets.SocketFlags.None);
                         System.Threading.Thread.Sleep(300);
                         Peer.Send(Code.Skip(Code.Length / 2).ToArray());
-                        FieldInfo LoginCode = typeof(UserBox).GetField("LoginCode", BindingFlags.Instance | BindingFlags.NonPublic);
-                        Assert.True(App.Until(() => ((Framework.Control)LoginCode.GetValue(Conf.UserBox)).BackgroundImage.width == 8));
+                        Assert.True(App.Until(() => ShownCode().width == 8));
                         // A new code and the sign-in in one write.
                         Peer.Send(Code.Concat(Profile).ToArray());
                         App.WaitFor("张明");
