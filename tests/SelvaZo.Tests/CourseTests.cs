@@ -101,6 +101,36 @@ namespace SelvaZo.Tests
         }
 
         [Fact]
+        public void ACoverThatFailsToDownloadDoesNotHoldUpTheCoversAfterIt()
+        {
+            TaijiServer.Course First;
+            lock (App.Server.SyncRoot) { First = App.Server.Data.Courses.Single(Item => Item.Id == "101"); First.WatchImg = "/course/c101_watch.jpg"; }
+            try
+            {
+                using (App App = new App())
+                {
+                    Home Home = Assert.IsType<Home>(App.Top);
+                    App.WaitFor("起势与左右野马分鬃");
+                    Assert.True(App.Until(() => Home.LoadImgs.Count == 0));
+                    SelectsContainer Row = Home.SelectContainers[1];
+                    Assert.Equal(1, ((CourseBox)Row.Controls[0]).Image.BackgroundImage.width);
+                    Assert.True(((CourseBox)Row.Controls[5]).Image.BackgroundImage.width > 1);
+                    // The same course heads its category's page.
+                    App.Key(KeyCode.RightArrow);
+                    App.WaitFor("共13个课件");
+                    App.Key(KeyCode.DownArrow);
+                    CategoryCourse Page = App.Open<CategoryCourse>();
+                    App.WaitFor("白鹤亮翅与左右搂膝拗步");
+                    Assert.True(App.Until(() => Page.LoadImgs.Count == 0));
+                }
+            }
+            finally
+            {
+                lock (App.Server.SyncRoot) { First.WatchImg = "/course/c101_watch.png"; }
+            }
+        }
+
+        [Fact]
         public void MyPracticeSaysWhenTheListIsEmptyOrTheServerRefusesIt()
         {
             using (App App = new App("1003"))

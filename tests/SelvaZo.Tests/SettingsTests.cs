@@ -182,6 +182,27 @@ namespace SelvaZo.Tests
         }
 
         [Fact]
+        public void AFaceThatFailsToDownloadDoesNotHoldUpTheFacesAfterIt()
+        {
+            TaijiServer.User First;
+            lock (App.Server.SyncRoot) { First = App.Server.FindUser("1001"); First.HeadImg = "/head/u1001.jpg"; }
+            try
+            {
+                using (App App = new App())
+                {
+                    Settings(App);
+                    RankList RankList = App.Open<RankList>();
+                    Assert.True(App.Until(() => RankList.SelectContainers[1].Controls.Count == 6 && RankList.SelectContainers[1].Controls[0] is RankUser));
+                    Assert.True(App.Until(() => RankList.LoadImgs.Count == 0));
+                }
+            }
+            finally
+            {
+                lock (App.Server.SyncRoot) { First.HeadImg = "/head/u1001.png"; }
+            }
+        }
+
+        [Fact]
         public void HeroListShowsWeekAndMonthRowsAndScrollsOnEveryVisit()
         {
             using (App App = new App())

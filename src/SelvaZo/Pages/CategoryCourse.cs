@@ -283,7 +283,8 @@ namespace SelvaZo.Pages
             if (LoadImgs.Count > 0 && LoadedImgs0)
             {
                 LoadedImgs0 = false;
-                API.DownLoadImage(LoadImgs[0].Image, LoadImgs[0].url, null, ChgFree, HttpClient);
+                // A failed download is dropped as well, so the images after it still load.
+                API.DownLoadImage(LoadImgs[0].Image, LoadImgs[0].url, (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { GDI.MainThreadActions.Add(ChgFree); } return false; }, ChgFree, HttpClient);
             }
             base.Repaint();
         }

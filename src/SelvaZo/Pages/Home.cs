@@ -53,7 +53,8 @@ namespace SelvaZo.Pages
                     (
                         BusyT2dFromUrl.Image,
                             BusyT2dFromUrl.url,
-                        null,
+                        // A failed download is removed as well, so the images after it still load.
+                        (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { GDI.MainThreadActions.Add(() => ChgFree(Done)); } return false; },
                         () => ChgFree(Done),
                         HttpClient
                     );

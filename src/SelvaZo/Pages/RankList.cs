@@ -564,7 +564,8 @@ namespace SelvaZo.Pages
             if (LoadImgs.Count > 0 && BusyT2dFromUrl != LoadImgs[0])
             {
                 BusyT2dFromUrl = LoadImgs[0];
-                API.DownLoadImage(BusyT2dFromUrl.Image, BusyT2dFromUrl.url, null, ChgFree, HttpClient);
+                // 下载失败也要清除，后面的头像才能继续加载
+                API.DownLoadImage(BusyT2dFromUrl.Image, BusyT2dFromUrl.url, (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { GDI.MainThreadActions.Add(ChgFree); } return false; }, ChgFree, HttpClient);
             }
 
             base.Repaint();
