@@ -133,6 +133,15 @@ namespace SelvaZo
             });
         }
 
+        /// <summary>
+        /// A Func for DownLoadImage that queues Action on the main thread when the download fails,
+        /// and leaves the default load to run.
+        /// </summary>
+        public static Func<HttpClient, System.Net.DownloadProgressChangedEventArgs, System.ComponentModel.AsyncCompletedEventArgs, Boolean> OnError(Action Action)
+        {
+            return (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { FrameworkTv.GDI.MainThreadActions.Add(Action); } return false; };
+        }
+
         public static void DownLoadImage(Texture2D Texture2D, string FileName, HttpClient HttpClient)
         {
             API.DownLoadImage(Texture2D, FileName, null, null, HttpClient);

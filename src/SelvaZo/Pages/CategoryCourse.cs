@@ -284,7 +284,7 @@ namespace SelvaZo.Pages
             {
                 LoadedImgs0 = false;
                 // A failed download is dropped as well, so the images after it still load.
-                API.DownLoadImage(LoadImgs[0].Image, LoadImgs[0].url, (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { GDI.MainThreadActions.Add(ChgFree); } return false; }, ChgFree, HttpClient);
+                API.DownLoadImage(LoadImgs[0].Image, LoadImgs[0].url, API.OnError(ChgFree), ChgFree, HttpClient);
             }
             base.Repaint();
         }

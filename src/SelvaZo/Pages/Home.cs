@@ -54,7 +54,7 @@ namespace SelvaZo.Pages
                         BusyT2dFromUrl.Image,
                             BusyT2dFromUrl.url,
                         // A failed download is removed as well, so the images after it still load.
-                        (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { GDI.MainThreadActions.Add(() => ChgFree(Done)); } return false; },
+                        API.OnError(() => ChgFree(Done)),
                         () => ChgFree(Done),
                         HttpClient
                     );

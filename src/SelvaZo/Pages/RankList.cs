@@ -565,7 +565,7 @@ namespace SelvaZo.Pages
             {
                 BusyT2dFromUrl = LoadImgs[0];
                 // 下载失败也要清除，后面的头像才能继续加载
-                API.DownLoadImage(BusyT2dFromUrl.Image, BusyT2dFromUrl.url, (Client, Progress, Completed) => { if (Completed != null && Completed.Error != null) { GDI.MainThreadActions.Add(ChgFree); } return false; }, ChgFree, HttpClient);
+                API.DownLoadImage(BusyT2dFromUrl.Image, BusyT2dFromUrl.url, API.OnError(ChgFree), ChgFree, HttpClient);
             }
 
             base.Repaint();
