@@ -94,17 +94,17 @@ namespace Framework
         /// </summary>
         public static Texture2D ReplaceTexture2DPixColor(Texture2D Texture2D, Color Color)
         {
-            Texture2D texture2D = new Texture2D(Texture2D.width, Texture2D.height);
+            Texture2D result = new Texture2D(Texture2D.width, Texture2D.height);
             for (UInt16 y = 0; y < Texture2D.height; y++)
             {
                 for (UInt16 x = 0; x < Texture2D.width; x++)
                 {
                     Color.a = Texture2D.GetPixel(x, y).a;
-                    texture2D.SetPixel(x, y, Color);
+                    result.SetPixel(x, y, Color);
                 }
             }
-            texture2D.Apply();
-            return texture2D;
+            result.Apply();
+            return result;
         }
 
         /// <summary>
@@ -192,8 +192,7 @@ namespace Framework
                 {
                     // Samples by normalised coordinates, so any output size maps onto the whole
                     // source.
-                    Color pixelBilinear = Texture2D.GetPixelBilinear((float)x / result.width, (float)y / result.height);
-                    result.SetPixel(x, y, pixelBilinear);
+                    result.SetPixel(x, y, Texture2D.GetPixelBilinear((float)x / result.width, (float)y / result.height));
                 }
             }
             result.Apply();
@@ -206,10 +205,10 @@ namespace Framework
         /// </summary>
         public static Texture2D Fillet(Texture2D Texture2D, UInt16 R, Border Border = null)
         {
-            Texture2D Texture2D2 = new Texture2D(Texture2D.width, Texture2D.height);
-            Texture2D2.SetPixels(Texture2D.GetPixels());
+            Texture2D Result = new Texture2D(Texture2D.width, Texture2D.height);
+            Result.SetPixels(Texture2D.GetPixels());
             // Centres of the four corner circles, each R-1 pixels in from the two adjacent edges.
-            UInt16[][] array2 = new UInt16[][]
+            UInt16[][] Centres = new UInt16[][]
             {
                 new UInt16[]
                 {
@@ -218,47 +217,47 @@ namespace Framework
                 },
                 new UInt16[]
                 {
-                    (UInt16)(Texture2D2.width - R),
+                    (UInt16)(Result.width - R),
                     (UInt16)(R - 1)
                 },
                 new UInt16[]
                 {
                     (UInt16)(R - 1),
-                    (UInt16)(Texture2D2.height - R)
+                    (UInt16)(Result.height - R)
                 },
                 new UInt16[]
                 {
-                    (UInt16)(Texture2D2.width - R),
-                    (UInt16)(Texture2D2.height - R)
+                    (UInt16)(Result.width - R),
+                    (UInt16)(Result.height - R)
                 }
             };
-            for (UInt16 y = 0; y < Texture2D2.height; y++)
+            for (UInt16 y = 0; y < Result.height; y++)
             {
-                for (UInt16 x = 0; x < Texture2D2.width; x++)
+                for (UInt16 x = 0; x < Result.width; x++)
                 {
                     // Paints the straight border strip along all four edges; Border.Size reads
                     // only the top line's size.
-                    if (Border != null && (x <= Border.Size || y <= Border.Size || x >= Texture2D2.width - Border.Size - 1 || y >= Texture2D2.height - Border.Size - 1))
+                    if (Border != null && (x <= Border.Size || y <= Border.Size || x >= Result.width - Border.Size - 1 || y >= Result.height - Border.Size - 1))
                     {
-                        Texture2D2.SetPixel(x, y, Border.Color);
+                        Result.SetPixel(x, y, Border.Color);
                     }
-                    for (UInt16 i = 0; i < array2.Length; i++)
+                    for (UInt16 i = 0; i < Centres.Length; i++)
                     {
-                        // num is the distance inside the corner circle's edge; negative means
+                        // Inside is the distance inside the corner circle's edge; negative means
                         // outside the arc.
-                        float num = (R - 1) - Mathf.Sqrt((x - array2[i][0]) * (x - array2[i][0]) + (y - array2[i][1]) * (y - array2[i][1]));
+                        float Inside = (R - 1) - Mathf.Sqrt((x - Centres[i][0]) * (x - Centres[i][0]) + (y - Centres[i][1]) * (y - Centres[i][1]));
                         // True only for pixels beyond a circle centre toward its own corner, so
                         // arcs touch only the four corner squares.
                         if (
                                 (
-                                    !(i == 0 && x < array2[0][0] && y < array2[0][1]) &&
-                                    !(i == 1 && x > array2[1][0] && y < array2[1][1]) &&
-                                    !(i == 2 && x < array2[2][0] && y > array2[2][1])
+                                    !(i == 0 && x < Centres[0][0] && y < Centres[0][1]) &&
+                                    !(i == 1 && x > Centres[1][0] && y < Centres[1][1]) &&
+                                    !(i == 2 && x < Centres[2][0] && y > Centres[2][1])
                                 ) == false ||
-                                i == 3 && x > array2[3][0] && y > array2[3][1]
+                                i == 3 && x > Centres[3][0] && y > Centres[3][1]
                             )
                         {
-                            if (num < 0)
+                            if (Inside < 0)
                             {
                                 Color pixel;
                                 if (Border != null)
@@ -267,35 +266,35 @@ namespace Framework
                                 }
                                 else
                                 {
-                                    pixel = Texture2D2.GetPixel(x, y);
+                                    pixel = Result.GetPixel(x, y);
                                 }
                                 // Just outside the arc alpha fades over one pixel; from one pixel
                                 // out it reaches zero.
-                                float a = pixel.a * (1f + num);
+                                float a = pixel.a * (1f + Inside);
                                 if (a < pixel.a)
                                 {
                                     pixel.a = a;
                                 }
-                                Texture2D2.SetPixel(x, y, pixel);
+                                Result.SetPixel(x, y, pixel);
                             }
                             else if (Border != null)
                             {
-                                Color pixel2 = Texture2D2.GetPixel(x, y);
+                                Color pixel = Result.GetPixel(x, y);
                                 // Blends toward the border colour for pixels within Border.Size of
                                 // the arc, softening its inner edge over one pixel.
-                                float num2 = 1f - Math.Max(Math.Min(num - Border.Size, 1), 0);
-                                pixel2.r += (Border.Color.r - pixel2.r) * num2;
-                                pixel2.g += (Border.Color.g - pixel2.g) * num2;
-                                pixel2.b += (Border.Color.b - pixel2.b) * num2;
-                                pixel2.a += (Border.Color.a - pixel2.a) * num2;
-                                Texture2D2.SetPixel(x, y, pixel2);
+                                float Blend = 1f - Math.Max(Math.Min(Inside - Border.Size, 1), 0);
+                                pixel.r += (Border.Color.r - pixel.r) * Blend;
+                                pixel.g += (Border.Color.g - pixel.g) * Blend;
+                                pixel.b += (Border.Color.b - pixel.b) * Blend;
+                                pixel.a += (Border.Color.a - pixel.a) * Blend;
+                                Result.SetPixel(x, y, pixel);
                             }
                         }
                     }
                 }
             }
-            Texture2D2.Apply();
-            return Texture2D2;
+            Result.Apply();
+            return Result;
         }
 
         /// <summary>
@@ -303,7 +302,7 @@ namespace Framework
         /// </summary>
         public static Texture2D Fillet(ref Texture2D Texture2D, UInt16 R, Border Border = null)
         {
-            UInt16[][] array2 = new UInt16[][]
+            UInt16[][] Centres = new UInt16[][]
             {
                 new UInt16[]
                 {
@@ -334,19 +333,19 @@ namespace Framework
                     {
                         Texture2D.SetPixel(x, y, Border.Color);
                     }
-                    for (UInt16 i = 0; i < array2.Length; i++)
+                    for (UInt16 i = 0; i < Centres.Length; i++)
                     {
-                        float num = (R - 1) - Mathf.Sqrt((x - array2[i][0]) * (x - array2[i][0]) + (y - array2[i][1]) * (y - array2[i][1]));
+                        float Inside = (R - 1) - Mathf.Sqrt((x - Centres[i][0]) * (x - Centres[i][0]) + (y - Centres[i][1]) * (y - Centres[i][1]));
                         if (
                                 (
-                                    !(i == 0 && x < array2[0][0] && y < array2[0][1]) &&
-                                    !(i == 1 && x > array2[1][0] && y < array2[1][1]) &&
-                                    !(i == 2 && x < array2[2][0] && y > array2[2][1])
+                                    !(i == 0 && x < Centres[0][0] && y < Centres[0][1]) &&
+                                    !(i == 1 && x > Centres[1][0] && y < Centres[1][1]) &&
+                                    !(i == 2 && x < Centres[2][0] && y > Centres[2][1])
                                 ) == false ||
-                                i == 3 && x > array2[3][0] && y > array2[3][1]
+                                i == 3 && x > Centres[3][0] && y > Centres[3][1]
                             )
                         {
-                            if (num < 0)
+                            if (Inside < 0)
                             {
                                 Color pixel;
                                 if (Border != null)
@@ -357,7 +356,7 @@ namespace Framework
                                 {
                                     pixel = Texture2D.GetPixel(x, y);
                                 }
-                                float a = pixel.a * (1f + num);
+                                float a = pixel.a * (1f + Inside);
                                 if (a < pixel.a)
                                 {
                                     pixel.a = a;
@@ -366,13 +365,13 @@ namespace Framework
                             }
                             else if (Border != null)
                             {
-                                Color pixel2 = Texture2D.GetPixel(x, y);
-                                float num2 = 1f - Math.Max(Math.Min(num - Border.Size, 1), 0);
-                                pixel2.r += (Border.Color.r - pixel2.r) * num2;
-                                pixel2.g += (Border.Color.g - pixel2.g) * num2;
-                                pixel2.b += (Border.Color.b - pixel2.b) * num2;
-                                pixel2.a += (Border.Color.a - pixel2.a) * num2;
-                                Texture2D.SetPixel(x, y, pixel2);
+                                Color pixel = Texture2D.GetPixel(x, y);
+                                float Blend = 1f - Math.Max(Math.Min(Inside - Border.Size, 1), 0);
+                                pixel.r += (Border.Color.r - pixel.r) * Blend;
+                                pixel.g += (Border.Color.g - pixel.g) * Blend;
+                                pixel.b += (Border.Color.b - pixel.b) * Blend;
+                                pixel.a += (Border.Color.a - pixel.a) * Blend;
+                                Texture2D.SetPixel(x, y, pixel);
                             }
                         }
                     }
