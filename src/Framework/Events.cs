@@ -47,7 +47,7 @@ namespace Framework
             public float y;
         }
 
-        public static Vector2 Vector2_;
+        public static Vector2 AbsVector2;
         public static bool Disable = false;
         private static float ft;
 
@@ -159,8 +159,8 @@ namespace Framework
                         if (TouchList[0].CurTick - TouchList[0].BeginTick < MinTickInternal)
                             if (Math.Abs(TouchList[0].Cur.x - TouchList[0].Begin.x) < 2)
                                 if (Math.Abs(TouchList[0].Cur.y - TouchList[0].Begin.y) < 2)
-                                    if(Vector2_.x < TouchList[0].Cur.x && Vector2_.x + Control.PaintRect.width > TouchList[0].Cur.x)
-                                        if (Vector2_.y < TouchList[0].Cur.y && Vector2_.y + Control.PaintRect.height > TouchList[0].Cur.y)
+                                    if(AbsVector2.x < TouchList[0].Cur.x && AbsVector2.x + Control.PaintRect.width > TouchList[0].Cur.x)
+                                        if (AbsVector2.y < TouchList[0].Cur.y && AbsVector2.y + Control.PaintRect.height > TouchList[0].Cur.y)
                                             GDI.OnClick = Control.OnClick;
         }
 
@@ -187,7 +187,7 @@ namespace Framework
         /// </summary>
         public static void GetShowRect(Control Control)
         {
-            GetAbsVector2(Control, ref Vector2_);
+            GetAbsVector2(Control, ref AbsVector2);
             Control.PaintRect.width = Control.Rect.width;
             Control.PaintRect.height = Control.Rect.height;
             if (Control.Rect.x < 0)

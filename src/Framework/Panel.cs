@@ -30,8 +30,8 @@ namespace Framework
             // A drag is handled only for a single touch that lies inside the painted area.
             if ((ScrollBarX || ScrollBarY) && Events.TouchCount == 1)
             {
-                if (Events.Vector2_.x < Events.TouchList[0].Cur.x && Events.Vector2_.x + PaintRect.width > Events.TouchList[0].Cur.x &&
-                    Events.Vector2_.y < Events.TouchList[0].Cur.y && Events.Vector2_.y + PaintRect.height > Events.TouchList[0].Cur.y)
+                if (Events.AbsVector2.x < Events.TouchList[0].Cur.x && Events.AbsVector2.x + PaintRect.width > Events.TouchList[0].Cur.x &&
+                    Events.AbsVector2.y < Events.TouchList[0].Cur.y && Events.AbsVector2.y + PaintRect.height > Events.TouchList[0].Cur.y)
                 {
                     base.Repaint();
                     // Dragging starts only if no other control has claimed the touch. Setting

@@ -105,12 +105,12 @@ namespace SelvaZo
             FrameworkTv.TextBox.Passwd = '●';
 
             Color OldTextColor = Color.white;
-            Boolean Is = false;
-            Label EC = null;
+            Boolean B = false;
+            Label SelectedLabel = null;
             // Alternates on each call. The first call shows the selected Label in green and saves
             // its colour; the next restores that colour. Calls must come in pairs, and the control
             // must be a Label or the cast throws.
-            FrameworkTv.Global.SelectedControlAction =  new Action<Control>((SelectedControl) => { if (Is) { Is = false; EC.ForeColor = OldTextColor; } else { Is = true; EC = (Label)SelectedControl; OldTextColor = EC.ForeColor; EC.ForeColor = new Color(0, 0.6f, 0.2f); } });
+            FrameworkTv.Global.SelectedControlAction =  new Action<Control>((SelectedControl) => { if (B) { B = false; SelectedLabel.ForeColor = OldTextColor; } else { B = true; SelectedLabel = (Label)SelectedControl; OldTextColor = SelectedLabel.ForeColor; SelectedLabel.ForeColor = new Color(0, 0.6f, 0.2f); } });
 
             // Runs before quitting. Sockets are closed before Application.Quit. Conf.UserBox must
             // exist by then, so the constructor must have run first.

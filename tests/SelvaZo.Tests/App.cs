@@ -58,7 +58,7 @@ namespace SelvaZo.Tests
             while (FrameworkTv.GDI.MainThreadActions.TryTake(out _)) { }
             FrameworkTv.GDI.KeyCode = KeyCode.None;
             Pages.RankList.LoadImgs.Clear();
-            foreach (string Name in new[] { "Home1.Action1", "Home2.Action1", "Home2.ScrollAction" })
+            foreach (string Name in new[] { "Home1.SelectedControlAction", "Home2.SelectedControlAction", "Home2.ScrollAction" })
             {
                 typeof(Pages.Home).Assembly.GetType("SelvaZo.Pages." + Name.Split('.')[0]).GetField(Name.Split('.')[1], BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             }

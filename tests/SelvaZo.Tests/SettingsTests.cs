@@ -228,7 +228,7 @@ namespace SelvaZo.Tests
                             double Seconds = Math.Round(Time(Users[i])), First = Math.Round(Time(Users[0]));
                             Assert.Equal("<b>" + (i + 1) + "</b>", Rows[i].No.Text);
                             Assert.Equal(Users[i].Nickname, Rows[i].NickName.Text);
-                            Assert.Equal(Math.Round(Seconds / 60) + "分钟", Rows[i].mnt.Text);
+                            Assert.Equal(Math.Round(Seconds / 60) + "分钟", Rows[i].Minutes.Text);
                             Assert.Equal(Rows[0].Circle_.Rect.width * Seconds / First, Rows[i].Circle_.Rect.width, 2);
                         }
                         Assert.True(App.Until(() => Rows.All(Row => Row.Face.BackgroundImage.width == 128)));

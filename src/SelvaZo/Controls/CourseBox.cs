@@ -76,7 +76,7 @@ namespace SelvaZo.Controls
                 Container box = new Container();
                 Control item = null;
                 byte i = 0;
-                float i6 = 7 * GDI.GUIWidthScale;
+                float StarSpacing = 7 * GDI.GUIWidthScale;
                 for (; i < level; i++)
                 {
                     item = new Control();
@@ -84,9 +84,9 @@ namespace SelvaZo.Controls
                     item.BackgroundImage = DataBox.X1;
                     // Each star advances by its width plus a 7 px gap, so star i sits at 31 * i at
                     // a scale of 1.
-                    item.Rect.width = 24 * GDI.GUIWidthScale; ;
+                    item.Rect.width = 24 * GDI.GUIWidthScale;
                     item.Rect.height = 22 * GDI.GUIWidthScale;
-                    item.Rect.x = (item.Rect.width + i6) * i;
+                    item.Rect.x = (item.Rect.width + StarSpacing) * i;
                 }
                 for (; i < 5; i++)
                 {
@@ -95,7 +95,7 @@ namespace SelvaZo.Controls
                     item.BackgroundImage = DataBox.X0;
                     item.Rect.width = 24 * GDI.GUIWidthScale;
                     item.Rect.height = 22 * GDI.GUIWidthScale;
-                    item.Rect.x = (item.Rect.width + i6) * i;
+                    item.Rect.x = (item.Rect.width + StarSpacing) * i;
                 }
                 // The cached row is added to the footer of every card with the same level, so
                 // changes to it show on all of them.

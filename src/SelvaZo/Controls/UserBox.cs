@@ -62,16 +62,16 @@ namespace SelvaZo.Controls
         /// <summary>
         /// 账号中心初始化
         /// </summary>
-        /// <param name="JSonFn_"></param>
-        public UserBox(string JSonFn_)
+        /// <param name="Uid"></param>
+        public UserBox(string Uid)
         {
             // An empty name or one that forms a path is rejected, so it cannot point outside the
             // users folder.
-            if (JSonFn_ == null || JSonFn_.Length < 1 || !IsPlainName(JSonFn_))
+            if (Uid == null || Uid.Length < 1 || !IsPlainName(Uid))
             {
                 return;
             }
-            JSonFn = Conf.TablesData["users"] + JSonFn_;
+            JSonFn = Conf.TablesData["users"] + Uid;
             // A uid with no cached file counts as logged out, and the stored uid is cleared.
             if (!File.Exists(JSonFn))
             {
@@ -83,11 +83,11 @@ namespace SelvaZo.Controls
             // Refreshes the cached profile on the server; the callback moves the result to its
             // "data" node.
             API.UploadValues(API.userinfo,
-                new NameValueCollection() { { "uid", JSonFn_ } },
+                new NameValueCollection() { { "uid", Uid } },
                 new Action(() =>
                 {
                     if (JSonData.ContainsKey("data")) { JSonData = JSonData["data"]; }
-                }), JSonData, Conf.TablesData["users"] + JSonFn_);
+                }), JSonData, Conf.TablesData["users"] + Uid);
             #endregion
 
             // The profile is read from the cache right away, so the page can show something before
@@ -96,7 +96,7 @@ namespace SelvaZo.Controls
             if (JSonData.ContainsKey("data"))
             {
                 JSonData = JSonData["data"];
-                uid = JSonFn_;
+                uid = Uid;
             }
             else
             {
@@ -227,7 +227,7 @@ namespace SelvaZo.Controls
         /// Handles a login result: on bad data it clears the QR code and asks for a new one,
         /// otherwise it saves the profile and switches layout.
         /// </summary>
-        private void A2(byte[] bytes)
+        private void Login(byte[] bytes)
         {
             if (JSonData["status"] == null || JSonData["status"].Equals((LitJson.JsonData)0) || JSonData["data"] == null)
             {
@@ -350,7 +350,7 @@ namespace SelvaZo.Controls
                         });
                         break;
                     case 2:
-                        A2(bytes);
+                        Login(bytes);
                         break;
                 }
             }

@@ -72,7 +72,7 @@ namespace SelvaZo.Pages
             {
                 JSonData = LitJson.JsonData.Parse(File.ReadAllText(Conf.CachePath + API.watch_taiji));
             }
-            Content.Text = this.getcnnt(JSonData);
+            Content.Text = this.GetContent(JSonData);
             SelectContainers = new SelectsContainer[1];
             SelectContainers[0] = new SelectsContainer();
 
@@ -89,7 +89,7 @@ namespace SelvaZo.Pages
             API.UploadValues(
                 API.watch_taiji,
                 new NameValueCollection(),
-                new Action(() => { Content.Text = this.getcnnt(JSonData); }),
+                new Action(() => { Content.Text = this.GetContent(JSonData); }),
                 JSonData,
                 Conf.CachePath + API.watch_taiji);
         }
@@ -98,7 +98,7 @@ namespace SelvaZo.Pages
         /// Returns data.title, or the built-in text when status is missing or 0, or the title is
         /// missing or not a string.
         /// </summary>
-        private string getcnnt(LitJson.JsonData JSonData)
+        private string GetContent(LitJson.JsonData JSonData)
         {
             if (!JSonData.ContainsKey("status")) { return content; }
             if (JSonData["status"].Equals((LitJson.JsonData)0)) { return content; }

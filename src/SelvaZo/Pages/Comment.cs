@@ -127,14 +127,14 @@ namespace SelvaZo.Pages
                 JSonData = JsonData.Parse(File.ReadAllText(Conf.CachePath + API.watch_advice));
             }
 
-            AddItems(getcnnt(JSonData));
+            AddItems(GetContent(JSonData));
 
             API.UploadValues(API.watch_advice, new NameValueCollection(), () =>
             {
                 GDI.MainThreadActions.Add(() =>
                 {
                     JSonData = JSonData.me;
-                    AddItems(getcnnt(JSonData));
+                    AddItems(GetContent(JSonData));
                 });
             }, JSonData, Conf.CachePath + API.watch_advice);
         }
@@ -142,7 +142,7 @@ namespace SelvaZo.Pages
         /// <summary>
         /// Falls back to the single "获取失败..." entry on any bad response.
         /// </summary>
-        string[] getcnnt(JsonData JSonData)
+        string[] GetContent(JsonData JSonData)
         {
             if (!JSonData.ContainsKey("status"))
             {

@@ -25,10 +25,10 @@ namespace SelvaZo.Pages
         /// </summary>
         static int indexx = 0;
         /// <summary>
-        /// Action1 is built only once. ScrollAction is rebuilt by each Home1, so it pages that
-        /// instance's video and request state.
+        /// SelectedControlAction is built only once. ScrollAction is rebuilt by each Home1, so it
+        /// pages that instance's video and request state.
         /// </summary>
-        static Action<Control> Action1;
+        static Action<Control> SelectedControlAction;
         static Action ScrollAction;
         JsonData video;
         NameValueCollection nvc = new NameValueCollection();
@@ -47,7 +47,7 @@ namespace SelvaZo.Pages
 
             // Drops the video row left by an earlier Home1 until this instance's data has loaded.
             Array.Resize(ref Home.SelectContainers, 1);
-            if (Action1 == null)
+            if (SelectedControlAction == null)
             {
                 Control SelectedControlP = this;
                 float Scale1 = 1;
@@ -56,7 +56,7 @@ namespace SelvaZo.Pages
                 int selectedControlIndex = Int32.MaxValue;
                 // This works like the tab highlight: it is called twice per frame, scales about
                 // the focused box, and grows the scale by 0.005 up to about 1.05.
-                Action1 = (SelectedControl) =>
+                SelectedControlAction = (SelectedControl) =>
                 {
                     if (BSelect)
                     {
@@ -275,7 +275,7 @@ namespace SelvaZo.Pages
             Home.SelectContainers[1].Rect.y = Home.Labels[0].Rect.height;
             Home.SelectContainers[1].Rect.width = GDI.GUIWidthScale * 1610;
             Home.SelectContainers[1].Rect.height = CourseBox.DefSize.y;
-            Home.SelectContainers[1].SelectedControlAction = Action1;
+            Home.SelectContainers[1].SelectedControlAction = SelectedControlAction;
             Home.SelectContainers[1].ScrollAction = ScrollAction;
 
             MyCourseBox MyCourseBox;

@@ -27,7 +27,7 @@ namespace SelvaZo.Pages
         /// </summary>
         static int index2;
 
-        static Action<Control> Action1;
+        static Action<Control> SelectedControlAction;
         /// <summary>
         /// 设置选择器1的选择项缩放
         /// </summary>
@@ -45,13 +45,13 @@ namespace SelvaZo.Pages
             Array.Resize<SelectsContainer>(ref Home.SelectContainers, 1);
 
             index1 = 0;
-            if (Action1 == null)
+            if (SelectedControlAction == null)
             {
                 Control SC = this;
                 float Scale = 1;
                 Vector2 Point = new Vector2(0, 0);
                 bool B = false;
-                Action1 = (SelectedControl) =>
+                SelectedControlAction = (SelectedControl) =>
                 {
                     if (B)
                     {
@@ -125,7 +125,7 @@ namespace SelvaZo.Pages
             API.UploadValues(API.get_course,nvc, () =>
             {
                 GDI.MainThreadActions.Add(
-                    new Action(A1)
+                    InitJSon
                 );
             }, Home.JSonData1, Conf.CachePath + API.get_course);
         }
@@ -134,7 +134,7 @@ namespace SelvaZo.Pages
         /// <summary>
         /// 加载完数据后执行
         /// </summary>
-        public void A1()
+        public void InitJSon()
         {
             if (Home.Index != 1)
             {
@@ -181,7 +181,7 @@ namespace SelvaZo.Pages
             Home.SelectContainers[1].Rect.width = 1610 * GDI.GUIWidthScale;
             Home.SelectContainers[1].Rect.height = SelvaZo.Controls.CourseBox.DefSize.y;
 
-            Home.SelectContainers[1].SelectedControlAction = Action1;
+            Home.SelectContainers[1].SelectedControlAction = SelectedControlAction;
             Home.SelectContainers[1].ScrollAction = ScrollAction;
 
             SelvaZo.Controls.CategoryBox Item;

@@ -16,7 +16,7 @@ namespace SelvaZo.Pages
     {
         static Home Home;
 
-        static Action<Control> Action1;
+        static Action<Control> SelectedControlAction;
 
         public Home3(Home home)
         {
@@ -34,13 +34,13 @@ namespace SelvaZo.Pages
             Home.SelectContainers[1].Rect.width = Home.Rect.width - Home.SelectContainers[1].Rect.x;
             Home.SelectContainers[1].Rect.height = Rect.height;
 
-            if (Action1 == null)
+            if (SelectedControlAction == null)
             {
                 Control SC = this;
                 float Scale = 1;
                 Vector2 Point = new Vector2(0, 0);
                 bool B = false;
-                Action1 = (SelectedControl) =>
+                SelectedControlAction = (SelectedControl) =>
                 {
                     if (B)
                     {
@@ -69,14 +69,14 @@ namespace SelvaZo.Pages
                 };
             }
 
-            Home.SelectContainers[1].SelectedControlAction = Action1;
+            Home.SelectContainers[1].SelectedControlAction = SelectedControlAction;
             Home.SelectContainers[1].LineMaxCounts = 2;
 
             string[] Names = { "好友排名", "检查更新", "意见反馈", "关于我们" };
             string[] BgNames = { "friendlist@3x", "update@3x", "message@3x", "aboutus@3x" };
 
 
-            Action A3 = () =>
+            Action CheckUpdate = () =>
             {
                 MessageBox MessageBox = new MessageBox(true);
                 MessageBox.Content.Text = "正在获取版本信息...";
@@ -187,7 +187,7 @@ namespace SelvaZo.Pages
                 {
                     new RankList();
                 },
-                A3,
+                CheckUpdate,
                  ()=>
                 {
                     if (Conf.UserBox.uid.Length > 0)

@@ -445,16 +445,16 @@ namespace SelvaZo.Pages
                             Watch_Time = Mathf.Round(Watch_Time / 60f);
                         }
 
-                        Item.mnt.Text = Watch_Time + "分钟";
+                        Item.Minutes.Text = Watch_Time + "分钟";
                         Item.CircBg_.Rect.x = Item.Circle_.Rect.x + Item.Circle_.Rect.width;
                         Item.Circle_R.Rect.x = Item.CircBg_.Rect.x;
                         Item.CircBg_.Rect.width = Item.CircBg_R.Rect.x - Item.CircBg_.Rect.x;
                         SelectsContainer.AddChild(Item);
 
 
-                        JsonData Label1 = data[i]["user_data"];
-                        LoadImgs.Add(new SelvaZo.Controls.T2dFromUrl(Item.Face.BackgroundImage, (string)Label1["head_img"]));
-                        Item.NickName.Text = (string)Label1["nickname"];
+                        JsonData UserData = data[i]["user_data"];
+                        LoadImgs.Add(new SelvaZo.Controls.T2dFromUrl(Item.Face.BackgroundImage, (string)UserData["head_img"]));
+                        Item.NickName.Text = (string)UserData["nickname"];
                     }
                 };
             }

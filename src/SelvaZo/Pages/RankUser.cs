@@ -5,7 +5,7 @@ namespace SelvaZo.Pages
     class RankUser : FrameworkTv.EventsControl
     {
         public Framework.Control CircBg_, CircBg_R, Circle_L, Circle_, Circle_R;
-        public FrameworkTv.Label NickName, mnt;
+        public FrameworkTv.Label NickName, Minutes;
         public Framework.Control Face;
         public FrameworkTv.Label No = new FrameworkTv.Label();
         public static Texture2D CircBgR, CircleL, CircleR;
@@ -34,14 +34,14 @@ namespace SelvaZo.Pages
             NickName.Rect.width = Rect.width - NickName.Rect.x;
             NickName.Rect.height = 1.15f * NickName.GUIFontSize;
             NickName.Rect.width = Rect.width - NickName.Rect.x;
-            mnt = new FrameworkTv.Label();
-            mnt.ForeColor = Conf.Gray6;
-            mnt.FontSize = Conf.FontSize24;
-            mnt.TextAnchor = TextAnchor.MiddleRight;
+            Minutes = new FrameworkTv.Label();
+            Minutes.ForeColor = Conf.Gray6;
+            Minutes.FontSize = Conf.FontSize24;
+            Minutes.TextAnchor = TextAnchor.MiddleRight;
             // The minutes label shares the nickname's box, right-aligned on the same line.
-            mnt.Rect.x = NickName.Rect.x;
-            mnt.Rect.width = NickName.Rect.width;
-            mnt.Rect.height = NickName.Rect.height;
+            Minutes.Rect.x = NickName.Rect.x;
+            Minutes.Rect.width = NickName.Rect.width;
+            Minutes.Rect.height = NickName.Rect.height;
             
             // The half-circle caps are static and cut only on first construction, then shared by
             // every row.
@@ -92,7 +92,7 @@ namespace SelvaZo.Pages
             No.Repaint();
             Face.Repaint();
             NickName.Repaint();
-            mnt.Repaint();
+            Minutes.Repaint();
             // The track is drawn before the fill so that the fill covers it.
             CircBg_.Repaint();
             CircBg_R.Repaint();

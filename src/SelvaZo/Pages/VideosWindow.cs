@@ -45,13 +45,13 @@ namespace SelvaZo.Pages
                     // Close is set before the upload, so a second end event for the same window
                     // cannot send another report.
                     Close = true;
-                    var a = new System.Collections.Specialized.NameValueCollection();
-                    a.Add("uid", Conf.UserBox.uid);
+                    var nvc = new System.Collections.Specialized.NameValueCollection();
+                    nvc.Add("uid", Conf.UserBox.uid);
                     // Seconds since the window was built, including any time spent skipping with
                     // the arrow keys. StartTime is static, so opening another window resets it.
-                    a.Add("practice_time", (DateTime.Now - StartTime).TotalSeconds.ToString());
-                    a.Add("video_id", (string)JSonData["id"]);
-                    API.UploadValues(API.video_practice, a, null, null);
+                    nvc.Add("practice_time", (DateTime.Now - StartTime).TotalSeconds.ToString());
+                    nvc.Add("video_id", (string)JSonData["id"]);
+                    API.UploadValues(API.video_practice, nvc, null, null);
                 }
                 else
                 {
