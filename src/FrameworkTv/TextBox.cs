@@ -63,7 +63,7 @@ namespace FrameworkTv
                 GUI.skin.textArea.alignment = TextAnchor;
                 GUI.skin.textArea.wordWrap = WordWarp;
                 GUI.skin.textArea.richText = RichText;
-                GUI.skin.textArea.fontSize = (int)GUIFontSize;
+                GUI.skin.textArea.fontSize = GUIFontSize;
                 GUI.skin.textArea.normal.textColor = ForeColor;//设置颜色
                 // MaxLength caps the text; with the default 15, a 16th typed character is
                 // rejected.
@@ -75,7 +75,7 @@ namespace FrameworkTv
                 GUI.skin.textField.normal.textColor = ForeColor;//设置颜色
                 GUI.skin.textField.alignment = TextAnchor;
                 GUI.skin.textField.wordWrap = WordWarp;
-                GUI.skin.textField.fontSize = (int)GUIFontSize;
+                GUI.skin.textField.fontSize = GUIFontSize;
                 if (IsPassword)//密码？
                 {
                     // Displays the Passwd character per input character while Text keeps the real

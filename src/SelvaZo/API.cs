@@ -82,7 +82,7 @@ namespace SelvaZo
                 // map to CachePath + "imgs/c.jpg".
                 int i = FileName.LastIndexOf('/');
                 if (i < 0) { Fn = Conf.CachePath + "imgs/" + FileName; }
-                else { Fn = Conf.CachePath + "imgs" + FileName.Substring(FileName.LastIndexOf('/')); }
+                else { Fn = Conf.CachePath + "imgs" + FileName.Substring(i); }
 
                 if (System.IO.File.Exists(Fn))
                 {

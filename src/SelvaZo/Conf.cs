@@ -110,7 +110,7 @@ namespace SelvaZo
             // Alternates on each call. The first call shows the selected Label in green and saves
             // its colour; the next restores that colour. Calls must come in pairs, and the control
             // must be a Label or the cast throws.
-            FrameworkTv.Global.SelectedControlAction =  new Action<Control>((SelectedControl) => { if (B) { B = false; SelectedLabel.ForeColor = OldTextColor; } else { B = true; SelectedLabel = (Label)SelectedControl; OldTextColor = SelectedLabel.ForeColor; SelectedLabel.ForeColor = new Color(0, 0.6f, 0.2f); } });
+            FrameworkTv.Global.SelectedControlAction = (SelectedControl) => { if (B) { B = false; SelectedLabel.ForeColor = OldTextColor; } else { B = true; SelectedLabel = (Label)SelectedControl; OldTextColor = SelectedLabel.ForeColor; SelectedLabel.ForeColor = new Color(0, 0.6f, 0.2f); } };
 
             // Runs before quitting. Sockets are closed before Application.Quit. Conf.UserBox must
             // exist by then, so the constructor must have run first.
@@ -224,43 +224,33 @@ namespace SelvaZo
         {
             Graphics.DrawTexture(this.Rect, FrameworkTv.Global.WindowColorT2D);
 
-            // GUIStyleState is a reference type, so setting it below also clears the button's
-            // normal background.
-            GUIStyleState GUIStyleState = GUI.skin.button.normal;
+            GUI.skin.textArea.focused.background = null;
+            GUI.skin.textArea.hover.background = null;
+            GUI.skin.textArea.normal.background = null;
+            GUI.skin.textField.focused.background = null;
+            GUI.skin.textField.hover.background = null;
+            GUI.skin.textField.normal.background = null;
+            GUI.skin.button.active.background = null;
+            GUI.skin.button.hover.background = null;
+            GUI.skin.button.normal.background = null;
 
-            Texture2D Texture2d = null;
-            GUI.skin.textArea.focused.background = Texture2d;
-            GUI.skin.textArea.hover.background = Texture2d;
-            GUI.skin.textArea.normal.background = Texture2d;
-            GUI.skin.textField.focused.background = Texture2d;
-            GUI.skin.textField.hover.background = Texture2d;
-            GUI.skin.textField.normal.background = Texture2d;
-            GUI.skin.button.active.background = Texture2d;
-            GUI.skin.button.hover.background = Texture2d;
-            GUIStyleState.background = Texture2d;
-
-            
-            GUIStyle GUIStyle = GUI.skin.toggle;
             // InitRectOffset and InitVector2 are never changed, so every value assigned here is
             // zero.
-            RectOffset RectOffset = this.InitRectOffset;
-            GUI.skin.textArea.padding = RectOffset;
-            GUI.skin.textField.padding = RectOffset;
-            GUI.skin.label.padding = RectOffset;
-            GUI.skin.toggle.padding = RectOffset;
+            GUI.skin.textArea.padding = InitRectOffset;
+            GUI.skin.textField.padding = InitRectOffset;
+            GUI.skin.label.padding = InitRectOffset;
+            GUI.skin.toggle.padding = InitRectOffset;
             //toggle按键
 
-            GUI.skin.textArea.margin = RectOffset;
-            GUI.skin.textField.margin = RectOffset;
-            GUI.skin.label.margin = RectOffset;
-            GUIStyle.margin = RectOffset;
+            GUI.skin.textArea.margin = InitRectOffset;
+            GUI.skin.textField.margin = InitRectOffset;
+            GUI.skin.label.margin = InitRectOffset;
+            GUI.skin.toggle.margin = InitRectOffset;
 
-            GUIStyle = GUI.skin.toggle;
-            Vector2 Vector2 = this.InitVector2;
-            GUI.skin.textArea.contentOffset = Vector2;
-            GUI.skin.textField.contentOffset = Vector2;
-            GUI.skin.label.contentOffset = Vector2;
-            GUIStyle.contentOffset = Vector2;
+            GUI.skin.textArea.contentOffset = InitVector2;
+            GUI.skin.textField.contentOffset = InitVector2;
+            GUI.skin.label.contentOffset = InitVector2;
+            GUI.skin.toggle.contentOffset = InitVector2;
         }
     }
 }

@@ -84,10 +84,10 @@ namespace SelvaZo.Controls
             // "data" node.
             API.UploadValues(API.userinfo,
                 new NameValueCollection() { { "uid", Uid } },
-                new Action(() =>
+                () =>
                 {
                     if (JSonData.ContainsKey("data")) { JSonData = JSonData["data"]; }
-                }), JSonData, Conf.TablesData["users"] + Uid);
+                }, JSonData, Conf.TablesData["users"] + Uid);
             #endregion
 
             // The profile is read from the cache right away, so the page can show something before
@@ -313,9 +313,7 @@ namespace SelvaZo.Controls
                 {
                     break;
                 }
-                int a = Socket.Available;
-
-                byte[] bytes = new byte[a];
+                byte[] bytes = new byte[Socket.Available];
                 // An empty receive would block until data came, and a socket closed meanwhile
                 // throws on this thread, so nothing is read while nothing is waiting.
                 if (bytes.Length > 0)

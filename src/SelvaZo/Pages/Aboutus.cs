@@ -89,7 +89,7 @@ namespace SelvaZo.Pages
             API.UploadValues(
                 API.watch_taiji,
                 new NameValueCollection(),
-                new Action(() => { Content.Text = this.GetContent(JSonData); }),
+                () => { Content.Text = this.GetContent(JSonData); },
                 JSonData,
                 Conf.CachePath + API.watch_taiji);
         }

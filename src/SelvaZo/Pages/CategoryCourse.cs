@@ -46,8 +46,6 @@ namespace SelvaZo.Pages
         
         static float Scale = 1.0f;
         static Vector2 Point = new Vector2(0, 0);
-        
-        static Control SC_;
 
         public List<T2dFromUrl> LoadImgs = new List<T2dFromUrl>();
         

@@ -14,8 +14,7 @@ namespace SelvaZo.Pages
             BackgroundImage = Home.Cttbg;
             AddChild(Home.Logo);
 
-            var JSonData0 = JSonData;
-            var C = new CttBox(JSonData0);
+            var C = new CttBox(JSonData);
 
             AddChild(C);
             C.Rect.x = (Rect.width - C.Rect.width) / 2;

@@ -82,7 +82,7 @@ namespace SelvaZo.Pages
                 start.Rect.x = (Rect.width - start.Rect.width) / 2;
                 start.Rect.y = GDI.GUIWidthScale * 426;
             }
-            start.OnClick = new Action(() =>
+            start.OnClick = () =>
             {
                 // The course is recorded only for a signed-in user; playback starts either way.
                 if (Conf.UserBox.uid.Length > 0)
@@ -94,7 +94,7 @@ namespace SelvaZo.Pages
                     API.UploadValues(API.add_course, nvc, null, new JsonData(), Conf.CachePath + API.add_course + "&type=" + nvc["type"] + "&p=" + nvc["p"]);
                 }
                 new VideosWindow(JSonData, 0);
-            });
+            };
 
             Label = new Label();
             AddChild(Label);

@@ -212,7 +212,7 @@ namespace SelvaZo.Pages
                 Item.Rect.y = Home.SelectContainers[1].Rect.height / 10;
 
                 Item.Rect.x = (Item.Rect.width + Space) * (i % 2);
-                Item.Rect.y += (Item.Rect.height + 44 * GDI.GUIWidthScale) * (byte)(i / 2);
+                Item.Rect.y += (Item.Rect.height + 44 * GDI.GUIWidthScale) * (i / 2);
                 Item.OnClick = Actions[i];
             }
             Conf.UserBox.Rect.y = Home.SelectContainers[1].Rect.y + Home.SelectContainers[1].Controls[0].Rect.y;

@@ -467,10 +467,10 @@ namespace SelvaZo.Pages
                 {
                     MonthJSonData = new JsonData();
                     GDI.MainThreadActions.Add(
-                            new Action(() =>
+                            () =>
                                {
                                    MainAction(WeekList, WeekJSonData, "this_week");
-                               })
+                               }
                         );
                     nvc["type"] = "2";
                     nvc.Remove("action");
@@ -483,10 +483,10 @@ namespace SelvaZo.Pages
                 MonthAction = (() =>
                     {
                         GDI.MainThreadActions.Add(
-                         new Action(() =>
+                         () =>
                          {
                              MainAction(MonthList, MonthJSonData, "this_month");
-                         })
+                         }
                      );
                     });
             }
