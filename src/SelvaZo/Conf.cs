@@ -89,9 +89,9 @@ namespace SelvaZo
             FrameworkTv.Global.TitleForeColor = Color.white;
             FrameworkTv.Global.WindowColor = Color.white;
             FrameworkTv.Global.WindowColorT2D = Global.GetSingleColorTexture(FrameworkTv.Global.WindowColor);
-            FrameworkTv.Global.Disable = new Color(0.8f, 0.8f, 0.8f);
+            FrameworkTv.Global.Disable = Conf.Gray8;
             FrameworkTv.Global.DisableT2d = Global.GetSingleColorTexture(FrameworkTv.Global.Disable);
-            FrameworkTv.Global.NoteColor = new Color(0.4f, 0.4f, 0.4f);
+            FrameworkTv.Global.NoteColor = Conf.Gray4;
             FrameworkTv.Global.NoteColorT2d = Global.GetSingleColorTexture(FrameworkTv.Global.NoteColor);
             FrameworkTv.Global.BlackAlpha = new Color(0f, 0f, 0f, 0.83f);
             FrameworkTv.Global.BlackAlphaT2d = Global.GetSingleColorTexture(FrameworkTv.Global.BlackAlpha);

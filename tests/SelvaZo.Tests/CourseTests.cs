@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SelvaZo.Tests
 {
-    /// <summary>The course jobs: Home tabs, 我的习练, 全部课程, a category, a course, its videos, the offline copy.</summary>
+    /// <summary>The course pages: Home tabs, 我的习练, 全部课程, a category, a course, its videos, the offline copy.</summary>
     public class CourseTests
     {
         /// <summary>The course titles in a row of course boxes, left to right.</summary>

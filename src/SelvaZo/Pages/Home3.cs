@@ -204,7 +204,7 @@ namespace SelvaZo.Pages
                     new Aboutus();
                 }
             };
-            for (byte i = 0; i < 4; i++)
+            for (byte i = 0; i < Names.Length; i++)
             {
                 SelvaZo.Controls.SettingsBox Item = new SelvaZo.Controls.SettingsBox(Names[i], BgNames[i]);
                 Home.SelectContainers[1].AddChild(Item);
